@@ -1,22 +1,18 @@
 using Analytic;
 using Common.Extensions;
 using Common.KeyValueOnlineStorage;
-using Common.Login;
 using Common.Serialization;
 using Common.Tutorial;
 using Container;
 using Data.Records;
 using ValviLix.UnityDatabase;
 using SpilGames.Unity;
-using SpilGames.Unity.Base.Implementations.PushNotification;
 using SpilGames.Unity.Base.Implementations.Tracking;
 using UnityEngine;
 using Zombies.Application.Services;
 using Zombies.Social;
 using Zombies.UI;
 using Units.Cars;
-using Common.LocalStorage;
-using ValviLix.PushNotifications.Data;
 
 namespace Zombies.Application
 {

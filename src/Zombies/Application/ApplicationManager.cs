@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Data.Records;
 using ValviLix.UnityDatabase;
-using ValviLix.UnityDatabase.Collections;
 using UnityEngine;
 using Common.Serialization;
 using Container;
-using ExternalPropertyAttributes;
 using Common.EventsSystem;
 using Zombies.Social;
 using Common.Extensions;
-using Common.LocalStorage;
 using Common.DailyBonus;
-using Common.Math;
-using ValviLix.PushNotifications;
+using Common.KeyValueOnlineStorage;
 
 namespace Zombies.Application
 {

@@ -4,7 +4,6 @@ using ValviLix.UnityDatabase;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
-using Static;
 using Units.Cars;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -218,8 +218,8 @@ namespace Zombies.UI
                         ContainerManager.Get<ApplicationManager>().SavePlayerAccount();
                     }
                 };
-                AnalyticsSender.LogEvent(string.Format("x{0}RewardUse", coefficient));
-                ScenesLoader.LoadScene(ApplicationScenes.MainMenu);
+                AnalyticsSender.LogEvent(string.Format("x{0}RewardUse", coefficient), string.Empty, string.Empty);
+                ScenesLoader.LoadScene(ApplicationScenes.MainMenu, true);
                 RewardedVideoHolder.Show();
                 if (ContainerManager.Get<AdvertisementManager>().IsMaxCoefficient)
                 {
@@ -256,14 +256,14 @@ namespace Zombies.UI
                         };
                         // The main menu load starts before the ad is shown, so closing the ad
                         // returns to the menu.
-                        ScenesLoader.LoadScene(ApplicationScenes.MainMenu);
+                        ScenesLoader.LoadScene(ApplicationScenes.MainMenu, true);
                         interstitialAd.Show();
                         ContainerManager.Get<AdvertisementManager>().OnInterstitialShowen();
                         return;
                     }
                 }
             }
-            ScenesLoader.LoadScene(ApplicationScenes.MainMenu);
+            ScenesLoader.LoadScene(ApplicationScenes.MainMenu, true);
         }
 
         #endregion

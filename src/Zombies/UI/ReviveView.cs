@@ -3,11 +3,10 @@ using Analytic;
 using Common.Advertisement;
 using Common.GUI;
 using DG.Tweening;
-using SpilGames.Unity.Base.Implementations.Advertisement;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Zombies.Level;
+using Level;
 
 namespace Zombies.UI
 {

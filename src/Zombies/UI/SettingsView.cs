@@ -151,7 +151,7 @@ namespace Zombies.UI
             // The logout flag is stored even when nobody is signed in.
             PlayerPrefs.SetInt("logout", 1);
 
-            if (Social.localUser.authenticated)
+            if (UnityEngine.Social.localUser.authenticated)
             {
                 GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
                 UpdateButtons();
@@ -162,7 +162,7 @@ namespace Zombies.UI
         {
             PlayerPrefs.SetInt("logout", 0);
 
-            if (!Social.localUser.authenticated)
+            if (!UnityEngine.Social.localUser.authenticated)
             {
                 IState authState = new AuthorizationState();
                 // After sign-in the store is initialized again and ad availability recomputed from
@@ -199,12 +199,12 @@ namespace Zombies.UI
             {
                 // Login and logout buttons are updated only as a pair; if either reference is
                 // missing both stay unchanged.
-                loginButton.gameObject.SetActive(!Social.localUser.authenticated);
-                logoutButton.gameObject.SetActive(Social.localUser.authenticated);
+                loginButton.gameObject.SetActive(!UnityEngine.Social.localUser.authenticated);
+                logoutButton.gameObject.SetActive(UnityEngine.Social.localUser.authenticated);
             }
             if(achievementsButton != null)
             {
-                achievementsButton.SetActive(Social.localUser.authenticated);
+                achievementsButton.SetActive(UnityEngine.Social.localUser.authenticated);
             }
         }
 

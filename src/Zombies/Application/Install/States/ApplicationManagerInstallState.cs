@@ -2,10 +2,8 @@ using Common.Achievements;
 using Common.Advertisement;
 using Common.FSM;
 using Common.Purchases;
-using Common.Stats;
 using Common.Tutorial;
 using Container;
-using Warehouse;
 using System;
 
 namespace Zombies.Application.Install.States

@@ -301,7 +301,7 @@ namespace Zombies.Application.Install.States
 
           var notificationsSettingsJson = assets.FirstOrDefault().Value;
 
-          if (notificationsSettingsJson != null)
+          if (!string.IsNullOrEmpty(notificationsSettingsJson))
           {
               var sertializable = JsonSerializer.Deserialize<NotificationsSettings>(notificationsSettingsJson);
 
@@ -330,7 +330,7 @@ namespace Zombies.Application.Install.States
             
             var dailyBonusJson = assets.FirstOrDefault().Value;
 
-            if (dailyBonusJson != null)
+            if (!string.IsNullOrEmpty(dailyBonusJson))
             {
                 // ConfigData is set before Init so the manager initialises from the new config; if
                 // the manager is not registered yet, the data waits in the static field.

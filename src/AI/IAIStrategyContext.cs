@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace AI
+{
+    public interface IAIStrategyContext
+    {
+        Transform GetTransform();
+
+        void UpdateTarget(IAITarget target);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Analytic
+{
+    public enum AnalyticsParameters
+    {
+        CarName,
+        LevelNumber,
+        SkinId
+    }
+}

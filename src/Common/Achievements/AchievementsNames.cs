@@ -1,0 +1,21 @@
+namespace Common.Achievements
+{
+    public enum AchievementsNames
+    {
+        None,
+        Rich,
+        Mechanic,
+        MadMechanic,
+        Cleaner,
+        Armorer,
+        Slayer,
+        Butcher,
+        Survivor,
+        Hero,
+        RoadKeeper,
+        Ambitious,
+        Explorer,
+        Racer,
+        RoadHog
+    }
+}

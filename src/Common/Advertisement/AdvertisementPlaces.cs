@@ -1,0 +1,8 @@
+namespace Common.Advertisement
+{
+    public enum AdvertisementPlaces
+    {
+        DefaultBanner,
+        Every3rdDeath
+    }
+}

@@ -1,0 +1,8 @@
+namespace Common.DamageSystem
+{
+    public interface IDestroyableController
+    {
+        bool IsImmortal { get; }
+        IDestroyableModel DestroyableModel { get; }
+    }
+}

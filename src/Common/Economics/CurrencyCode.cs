@@ -1,0 +1,11 @@
+namespace Common.Economics
+{
+    public enum CurrencyCode
+    {
+        /// <summary>
+        /// Soft currency, earned in game.
+        /// </summary>
+        SC,
+        USD
+    }
+}

@@ -1,0 +1,10 @@
+namespace Common.GUI
+{
+    public interface IViewer
+    {
+        bool HideOnAwake { get; }
+
+        void Show();
+        void Hide();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Container
+{
+    public interface IContainerItem : IDisposable
+    {
+        Type ItemType { get; }
+    }
+}

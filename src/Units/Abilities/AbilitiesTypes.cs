@@ -1,0 +1,14 @@
+namespace Units.Abilities
+{
+    /// <summary>
+    /// The car stat an ability upgrades.
+    /// </summary>
+    public enum AbilitiesTypes
+    {
+        Speed,
+        Acceleration,
+        Handling,
+        Damage,
+        Health
+    }
+}

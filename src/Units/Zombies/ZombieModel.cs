@@ -1,0 +1,60 @@
+using System;
+using Common.DamageSystem;
+
+namespace Units.Zombies
+{
+    /// <summary>
+    /// An enemy's stats; Health runs from StartHealth down to 0, when Destroyed is raised.
+    /// </summary>
+    [Serializable]
+    public sealed class ZombieModel : IDestroyableModel
+    {
+        public string ZombieName;
+        public float StartHealth;
+        public int Points;
+        public float Damage;
+        public float Speed;
+        public float TurnRate;
+
+        [NonSerialized]
+        private float health;
+
+        public event Action Destroyed = delegate { };
+        public event Action HealthChanged = delegate { };
+
+        public bool Enemy { get { return true; } }
+
+        public float Health { get { return health; } }
+
+        public void TakeDamage(float damage)
+        {
+            if (health <= 0)
+            {
+                return;
+            }
+
+            health = Math.Max(0f, health - damage);
+            HealthChanged();
+
+            if (health <= 0)
+            {
+                Destroyed();
+            }
+        }
+
+        public void Restore()
+        {
+            health = StartHealth;
+            HealthChanged();
+        }
+
+        public ZombieModel Clone()
+        {
+            var clone = (ZombieModel)MemberwiseClone();
+            clone.Destroyed = delegate { };
+            clone.HealthChanged = delegate { };
+            clone.health = StartHealth;
+            return clone;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Zombies.Application
+{
+    public enum ApplicationInstallerStates
+    {
+        None,
+        ApplicationManagerInstall,
+        ConnectToServer,
+        Authorization,
+        AdsInstall,
+        UpdateDatabase,
+        CreateInputStrategy
+    }
+}

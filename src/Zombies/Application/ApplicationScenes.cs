@@ -1,0 +1,10 @@
+namespace Zombies.Application
+{
+    /// <summary>
+    /// The member name is the scene name.
+    /// </summary>
+    public enum ApplicationScenes
+    {
+        MainMenu
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zombies.Application
+{
+    public enum GlobalEvents
+    {
+        DayChanged,
+        BalanceChanged,
+        CarChanged,
+        CarUpgrade
+    }
+}

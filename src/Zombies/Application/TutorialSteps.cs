@@ -1,0 +1,13 @@
+namespace Zombies.Application
+{
+    /// <summary>
+    /// Saved by member name in the player's account.
+    /// </summary>
+    public enum TutorialSteps
+    {
+        Input,
+        Distance,
+        Zombie,
+        Upgrade
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for DOTween (DG.Tweening, a tweening plug-in): the inspector-set animation component, as a timer.
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace DG.Tweening
+{
+    public class DOTweenAnimation : MonoBehaviour
+    {
+        public float duration = 1f;
+        public UnityEvent onComplete = new UnityEvent();
+
+        private Tween timer;
+
+        /// <summary>Runs the animation's time from the start; onComplete is invoked at its end.</summary>
+        public void DORestart()
+        {
+            DOPause();
+            timer = new TimerTween(this, duration).OnComplete(() => onComplete?.Invoke());
+        }
+
+        public void DOPause()
+        {
+            timer?.Kill();
+            timer = null;
+        }
+    }
+}
