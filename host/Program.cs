@@ -31,6 +31,8 @@ namespace Host
             for (int frame = 0; frame < 30 * 60 && !Application.IsQuitting; frame++)
             {
                 EngineLoop.Step(1f / 30f);
+                // Frames at their real pace, so network answers arrive within the game's timeouts.
+                System.Threading.Thread.Sleep(33);
                 if (SceneManager.GetActiveScene().name == ApplicationScenes.MainMenu.ToString())
                 {
                     var services = new[] { typeof(ApplicationManager), typeof(TutorialManager), typeof(AdvertisementManager),

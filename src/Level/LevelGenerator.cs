@@ -150,6 +150,8 @@ namespace Level
             if (currentSegmentId + 1 < levelSettings.LevelParameters.LevelSegments.Length)
             {
                 currentSegment = levelSettings.LevelParameters.LevelSegments[currentSegmentId + 1];
+                currentSegment.ZombiesParameters.ToList().ForEach(p => ScheduleZombieSpawn(p.Name));
+                currentSegment.ObstaclesParameters.ToList().ForEach(p => ScheduleObstacleSpawn(p.Name));
                 scheduler = Scheduler.Schedule(
                     Scheduler.MainThread,
                     Scheduler.MainThread.Now.AddSeconds(currentSegment.SegmentTime),

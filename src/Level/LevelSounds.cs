@@ -26,10 +26,6 @@ namespace Level
         private IDisposable randomSoundsDisposable;
         private IDisposable musicVolumeDisposable;
         private float startMusicVolume;
-        /// <summary>
-        /// Nothing here assigns this field, so it keeps its default of zero and the sound volume it
-        /// scales stays at that value.
-        /// </summary>
         private float startSoundsVolume;
         private const float FADE_DURATION = 1f;
         public void StartWork()
@@ -45,6 +41,7 @@ namespace Level
             // The volume set in the inspector is saved before muting, so later fades and setting
             // toggles work against that level.
             startMusicVolume = backgroundMusic.volume;
+            startSoundsVolume = audioSource.volume;
             backgroundMusic.volume = 0f;
             backgroundMusic.Play();
 
@@ -108,7 +105,7 @@ namespace Level
         private void OnMusicVolumeChanged()
         {
             backgroundMusic.volume = startMusicVolume * (Container.ContainerManager.Get<ApplicationManager>().ApplicationSettings.IsMusicOn ? 1f : 0f);
-            audioSource.volume = startSoundsVolume * (Container.ContainerManager.Get<ApplicationManager>().ApplicationSettings.IsMusicOn ? 1f : 0f);
+            audioSource.volume = startSoundsVolume * (Container.ContainerManager.Get<ApplicationManager>().ApplicationSettings.IsSoundsOn ? 1f : 0f);
         }
     }
 }

@@ -7,6 +7,8 @@ namespace DG.Tweening
     public class DOTweenAnimation : MonoBehaviour
     {
         public float duration = 1f;
+        /// <summary>True: runs on unscaled time (the inspector's "Ignore time scale").</summary>
+        public bool isIndependentUpdate;
         public UnityEvent onComplete = new UnityEvent();
 
         private Tween timer;
@@ -15,7 +17,7 @@ namespace DG.Tweening
         public void DORestart()
         {
             DOPause();
-            timer = new TimerTween(this, duration).OnComplete(() => onComplete?.Invoke());
+            timer = new TimerTween(this, duration).SetUpdate(isIndependentUpdate).OnComplete(() => onComplete?.Invoke());
         }
 
         public void DOPause()

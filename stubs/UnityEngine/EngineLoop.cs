@@ -107,7 +107,7 @@ namespace UnityEngine
             var t = target.GetType();
             if (!methods.TryGetValue((t, message), out var m))
             {
-                for (var c = t; m == null && c != null && c.Assembly != typeof(Object).Assembly; c = c.BaseType)
+                for (var c = t; m == null && c != null && c.Namespace?.StartsWith("UnityEngine") != true; c = c.BaseType)
                     m = c.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .FirstOrDefault(x => x.Name == message && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition);
                 methods[(t, message)] = m;

@@ -94,8 +94,8 @@ namespace Common.DailyBonus
                 return;
 
             dailyBonuses.Bonuses.Take(targetId + 1).ToList().ForEach(b => b.Rewarded = true);
-            Init();
             SaveDailyBonusProgress();
+            Init();
         }
 
         public int RequestCurrentBonusId()

@@ -7,6 +7,7 @@ namespace Common.KeyValueOnlineStorage
 	public static class KeyValueService
 	{
 		private const string SERVICE_URL = "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
+		private static string ServiceUrl => Environment.GetEnvironmentVariable("KEY_VALUE_SERVICE_URL") ?? SERVICE_URL;
 
 		public static void SetValueAsync(string key, string value, Action<bool, string> callback)
 		{
@@ -28,7 +29,7 @@ namespace Common.KeyValueOnlineStorage
 			// This is sent even for "get", as an empty value.
 			form.AddField("value", value);
 
-			Downloader.Download(SERVICE_URL, form, (www) =>
+			Downloader.Download(ServiceUrl, form, (www) =>
 			{
 				// Success only means there was no request error. The result is the response text,
 				// or the error message on failure.

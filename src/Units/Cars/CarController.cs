@@ -73,8 +73,7 @@ namespace Units.Cars
             // IMMORTAL_TIME seconds.
             carModel.Health = carModel.StartHealth;
             carView.OnRevieved(IMMORTAL_TIME, carModel.StartHealth);
-            // Re-subscribes handlers removed by Dispose; this runs twice below, so each handler is
-            // attached twice.
+            // Re-subscribes the handlers Dispose removed.
             carModel.HealthChanged += OnDamageGot;
             accelerationComponent.AccelerationComplete += OnAccelerationCompleted;
             accelerationComponent.SpeedChanged += OnSpeedChanged;
@@ -88,12 +87,6 @@ namespace Units.Cars
                 carView.GetTail().Init(carView.transform, carModel.MaxMoveSpeed);
                 IsImmortal = false;
             });
-
-            carModel.HealthChanged += OnDamageGot;
-            accelerationComponent.AccelerationComplete += OnAccelerationCompleted;
-            accelerationComponent.SpeedChanged += OnSpeedChanged;
-            moveComponent.Init(carView.GetRigidbody, carModel, Vector2.up);
-            rotateComponent.Init(AccelerationModel);
         }
 
         public void ApplyAbilities()

@@ -63,6 +63,8 @@ namespace Zombies.UI
 				if (targetAbility != null)
 				{
 					targetView.Show(targetAbility);
+					// Car changes update the views too; one handler each, or the upgrade sound repeats.
+					targetView.Upgraded -= OnUpgrade;
 					targetView.Upgraded += OnUpgrade;
 				}
 			}
