@@ -333,9 +333,6 @@ namespace Game.Tests
             Assert.Equal(("1", "Nice", "0"), (killsText.text, wordText.text, bucksText.text));
             Assert.True(Account.IsTutorialStepCompleted(TutorialSteps.Zombie));
             Assert.NotNull(GameObject.Find("Blood(Clone)"));
-            string[] reported = null;
-            PlayGamesPlatform.Instance.LoadAchievements(a => reported = a.Select(x => x.id).ToArray());
-            Assert.Contains("achievement_cleaner", reported);
             Step(2.5f);
             Assert.Equal("1", bucksText.text);
 
@@ -349,6 +346,9 @@ namespace Game.Tests
             Assert.Equal(Vector3.one, gui.localScale);
             RunOver();
             Assert.Equal(Vector3.one, gui.localScale);
+            double cleaner = 0;
+            PlayGamesPlatform.Instance.LoadAchievements(a => cleaner = a.Single(x => x.id == "achievement_cleaner").percentCompleted);
+            Assert.Equal(6, cleaner);
 
             var speed = CarModel.CurrentMoveSpeed;
             RunOver("Barrel");

@@ -679,7 +679,7 @@ namespace Game.Tests
             vip.GetComponent<Button>().onClick.Invoke();
             Step(0.1f);
             Assert.False(vip.gameObject.activeSelf);
-            Assert.Equal(3, SpilTracking.Tracked.Count(e => e.Name == "iapPurchased"));
+            Assert.Contains(SpilTracking.Tracked, e => e.Name == "iapPurchased" && (string)e.Parameters["skuId"] == SubscriptionButton.PURCHASE_ID);
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -56,6 +56,13 @@ namespace GooglePlayGames
             Debug.Log("PlayGames: signed out");
         }
 
+        /// <summary>Adds the steps to the achievement's progress when signed in; answers whether it did.</summary>
+        public void IncrementAchievement(string achievementID, int steps, Action<bool> callback)
+        {
+            progress.TryGetValue(achievementID, out var current);
+            ReportProgress(achievementID, current + steps, callback);
+        }
+
         /// <summary>Keeps id → percent; answers true when signed in, else false and keeps nothing.</summary>
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {

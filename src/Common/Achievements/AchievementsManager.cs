@@ -19,7 +19,7 @@ namespace Common.Achievements
         public Type ItemType => typeof(AchievementsManager);
 
         /// <summary>
-        /// Reports progress steps; a name without a record is ignored.
+        /// Adds progress steps; a name without a record is ignored.
         /// </summary>
         public void ReportProgress(AchievementsNames achievement, int progress)
         {
@@ -28,7 +28,7 @@ namespace Common.Achievements
 
             if (record == null) return;
 
-            UnityEngine.Social.ReportProgress(record.AchievementId, progress, success => { });
+            GooglePlayGames.PlayGamesPlatform.Instance.IncrementAchievement(record.AchievementId, progress, success => { });
         }
 
         /// <summary>
