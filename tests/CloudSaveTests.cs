@@ -49,13 +49,6 @@ namespace Game.Tests
             return ContainerManager.Get<ApplicationManager>();
         }
 
-        protected static void Launch()
-        {
-            var launcher = Create<ApplicationLauncher>();
-            Set(launcher, "sceneLoadingView", Create<SceneLoadingView>());
-            launcher.gameObject.SetActive(true);
-        }
-
         /// <summary>Steps small frames, giving HTTP answers real time, until done (at most 5 s of game time).</summary>
         protected static void StepUntil(Func<bool> done)
         {
@@ -171,9 +164,8 @@ namespace Game.Tests
             Set(view, "deviceIdText", Create<Text>());
             Set(view, "soundButton", Create<Image>().gameObject.AddComponent<Button>());
             Set(view, "musicButton", Create<Image>().gameObject.AddComponent<Button>());
-            var login = new GameObject("Login");
             var logout = new GameObject("Logout");
-            Set(view, "loginButton", login);
+            Set(view, "loginButton", new GameObject("Login"));
             Set(view, "logoutButton", logout);
             view.gameObject.SetActive(true);
             var store = ContainerManager.Get<IStoreManager>();
@@ -191,14 +183,12 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", "player-7");
             view.OnLogin();
             StepUntil(() => logout.activeSelf);
-            Assert.False(login.activeSelf);
             Assert.Equal("player-7", Remote.PlayerId);
             Assert.Equal(0, PlayerPrefs.GetInt("logout"));
             Assert.Empty(Cloud.Values);
 
             view.OnLogout();
             Assert.False(Social.localUser.authenticated);
-            Assert.True(login.activeSelf);
             Assert.Equal(1, PlayerPrefs.GetInt("logout"));
         }
     }

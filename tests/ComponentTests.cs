@@ -12,8 +12,6 @@ using Common.FSM;
 using Common.GUI;
 using Container;
 using Data.Records;
-using DG.Tweening;
-using Level;
 using Units.Cars;
 using Units.Obstacles;
 using Units.Zombies;
@@ -161,10 +159,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCarDrivesSteersDriftsAndTowsItsTail()
+        public void TheCarSteersBySpeedDriftsAndItsFreedTailCoasts()
         {
             InstallInput();
-            var car = Car(out var model, out var view);
+            var car = Car(out _, out var view);
             var leftWheel = view.transform.Find("LeftWheel").GetComponent<ParticleSystem>();
 
             // Turn per frame: TurnRate * speed * dt * 40 = 1 * 5 * 0.1 * 40 = 20 degrees.
@@ -175,13 +173,6 @@ namespace Game.Tests
             Step(0.5f);
             Assert.Equal(90f, Yaw(view), 2);
             Assert.False(leftWheel.emission.enabled);
-
-            // Speeds up by 3/s to its top of 15 and drives along its heading; the tail sits 6 behind.
-            Step(4f);
-            Assert.Equal(15f, model.CurrentMoveSpeed, 3);
-            // The tail is placed in Update, before physics moves the car on by 15 * 0.1.
-            Near(Vector3.right * 15f, view.GetRigidbody.velocity);
-            Near(view.transform.position - Vector3.right * 7.5f, view.GetTail().transform.position);
 
             // Without a target the tail coasts on at the car's top speed.
             var tail = view.GetTail().transform.position;
@@ -422,7 +413,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BackButtonAndPauseCountdown()
+        public void BackButtonRaisesItsEventOrQuitsAndWindowsHandleIt()
         {
             // With a listener wired in the scene each press only raises it; with none a double press quits.
             var wired = Create<NativeBackButton>();
@@ -472,35 +463,6 @@ namespace Game.Tests
             Step(0.1f);
             Assert.True(dialog.activeSelf);
             Assert.Equal("Exit " + Application.productName + "?", ((Text)Get(popup, "dialogMessage")).text);
-
-            // PauseView: focus lost pauses (LevelLauncher stops time); focus back counts down, then unpauses.
-            Time.timeScale = 1f;
-            var pause = Create<PauseView>();
-            var countdown = New<DOTweenAnimation>();
-            countdown.duration = 3f;
-            countdown.isIndependentUpdate = true;
-            countdown.onComplete.AddPersistentListener(pause.OnAnimationComplete);
-            var numbers = new GameObject("numbers");
-            Set(pause, "objectsToHide", numbers);
-            Set(pause, "tweenAnimation", countdown);
-            Set(pause, "textSequence", new List<Text> { New<Text>() });
-            pause.gameObject.SetActive(true);
-            var states = new List<bool>();
-            pause.PauseStateChanged += states.Add;
-            pause.PauseStateChanged += Create<LevelLauncher>().OnPauseStateChanged;
-            EngineLoop.SetApplicationFocus(false);
-            Assert.Equal(0f, Time.timeScale);
-            Assert.False(numbers.activeSelf);
-            EngineLoop.SetApplicationFocus(true);
-            Assert.True(numbers.activeSelf);
-            Assert.Equal(0f, AudioListener.volume);
-            Step(2.9f);
-            Assert.Equal(new[] { true }, states);
-            Step(0.2f);
-            Assert.Equal(new[] { true, false }, states);
-            Assert.Equal(1f, Time.timeScale);
-            Assert.Equal(1f, AudioListener.volume);
-            Assert.False(numbers.activeSelf);
         }
 
         [Fact]

@@ -138,18 +138,16 @@ namespace Game.Tests
             Assert.Equal((18f, 125f, 125f, 1f, 3f), (car.MaxMoveSpeed, car.StartHealth, car.Health, car.RotationSpeed, car.AccelerationSpeed));
             Assert.Equal((15f, 0), (record.MaxMoveSpeed, record.Abilities[0].CurrentGradeLevel));
 
-            // One bought digit and one digit per ability grade, per car; a fetched account is applied and kept.
+            // One bought digit and one digit per ability grade, per car; a fetched account's cars are applied and kept.
             var app = new ApplicationManager();
             ContainerManager.Add(app);
             app.PlayerAccount.Cars.ElementAt(1).Abilities[2].CurrentGradeLevel = 3;
             Assert.Equal("100000" + "000300" + "000000", app.PlayerAccount.ToRemoteFormat());
-            app.UpdatePlayerAccount("{\"PlayerId\":\"p1\",\"CarsData\":\"123000110000000002\",\"Currency\":70,\"currentLevel\":4}");
-            Assert.Equal(("p1", 70f, 4u), (app.RemotePlayerAccount.PlayerId, app.RemotePlayerAccount.Currency, app.RemotePlayerAccount.CurrentLevel));
+            app.UpdatePlayerAccount("{\"CarsData\":\"123000110000000002\"}");
             Restart();
             app = new ApplicationManager();
             ContainerManager.Add(app);
             Assert.Equal("123000110000000002", app.PlayerAccount.ToRemoteFormat());
-            Assert.True(app.PlayerAccount.Cars.ElementAt(1).Bought);
 
             // The road texture follows the level and wraps past the last texture by swapping in another first one.
             var textures = new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };

@@ -196,22 +196,23 @@ namespace Game.Tests
 
         private static int Tracked(string name) => SpilTracking.Tracked.Count(e => e.Name == name);
 
-        private void AssertNoErrors() => Assert.Empty(logs.Where(l => l.StartsWith("Error") || l.StartsWith("Exception")));
+        private void AssertNoErrors() => Assert.DoesNotContain(logs, l => l.StartsWith("Error") || l.StartsWith("Exception"));
 
         [Fact]
         public void StartBuildsTheCarThenStartsPlayAfterTheInputTutorial()
         {
-            LoadLevel(2);
+            LoadLevel(4);
 
+            // The rules CSV maps level 4 to record 2.
             Assert.Same(Records[1].LevelParameters, settings.LevelParameters);
-            Assert.Equal(2u, settings.LevelIndex);
+            Assert.Equal(4u, settings.LevelIndex);
             Assert.Same(Car, settings.CameraRig.transform.parent);
             Assert.True(ContainerManager.Contains<LevelManager>());
             Assert.True(Account.IsTutorialStepCompleted(TutorialSteps.Input));
             Assert.Equal(("100", "0", "0"), (healthText.text, killsText.text, bucksText.text));
             Assert.True(settings.ProgressView.gameObject.activeSelf);
             Assert.True(music.isPlaying);
-            Assert.Equal(1, Tracked("Level_2_start"));
+            Assert.Equal(1, Tracked("Level_4_start"));
             Assert.Empty(OnRoad("Walker"));
 
             Step(2.1f);
@@ -220,28 +221,30 @@ namespace Game.Tests
 
             // Leaving hides the banner; none while ads are unavailable or the remote settings turn it off.
             ContainerManager.Get<AdvertisementManager>().IsAvailable = false;
-            Reload(2);
+            Reload(4);
             Step(0.2f);
             Assert.False(Spil.Instance.BannerVisible);
             ContainerManager.Get<AdvertisementManager>().IsAvailable = true;
             App.UpdateGlobalSettings("{\"ShowLevelBanner\":false}");
-            Reload(2);
+            Reload(4);
             Step(0.2f);
             Assert.False(Spil.Instance.BannerVisible);
-            Assert.Equal(3, Tracked("Level_2_start"));
+            Assert.Equal(3, Tracked("Level_4_start"));
             AssertNoErrors();
         }
 
         [Fact]
         public void PastTheRulesTableLevelsCycleThroughReusableRecordsElseTakeTheLast()
         {
-            foreach (var (level, record, reusable) in new[] { (4u, 1, true), (6u, 1, true), (7u, 2, true), (8u, 1, true), (6u, 2, false) })
+            // Level 7 is past the table's 5: (7 - 3 records - 1) wrapped by the 2 reusable ones picks the second;
+            // with none reusable, the last record.
+            foreach (var reusable in new[] { true, false })
             {
                 Restart();
                 StartUp();
                 if (!reusable) foreach (var r in Records) r.LevelParameters.Reusable = false;
-                LoadLevel(level);
-                Assert.Same(Records[record].LevelParameters, settings.LevelParameters);
+                LoadLevel(7);
+                Assert.Same(Records[2].LevelParameters, settings.LevelParameters);
             }
         }
 
@@ -501,11 +504,12 @@ namespace Game.Tests
         public void LosingFocusPausesUntilTheResumeCountdownEnds()
         {
             LoadLevel();
+            var countdown = (GameObject)Get(Object.FindObjectOfType<PauseView>(), "objectsToHide");
             Step(1f);
             Assert.True(Spil.Instance.BannerVisible);
             EngineLoop.SetApplicationFocus(false);
             Assert.Equal(0f, Time.timeScale);
-            Assert.False(Spil.Instance.BannerVisible);
+            Assert.False(Spil.Instance.BannerVisible || countdown.activeSelf);
             var at = Car.position;
             Step(1f);
             Assert.Equal(at, Car.position);
@@ -513,8 +517,10 @@ namespace Game.Tests
             EngineLoop.SetApplicationFocus(true);
             Step(0.5f);
             Assert.Equal((0f, 0f), (Time.timeScale, AudioListener.volume));
+            Assert.True(countdown.activeSelf);
             Step(0.7f);
             Assert.Equal((1f, 1f), (Time.timeScale, AudioListener.volume));
+            Assert.False(countdown.activeSelf);
             Assert.True(Spil.Instance.BannerVisible);
             Assert.NotEqual(at, Car.position);
             AssertNoErrors();

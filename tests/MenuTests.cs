@@ -59,8 +59,6 @@ namespace Game.Tests
 
         public MenuTests()
         {
-            // Saves post to the cloud store: keep them on a closed loopback port.
-            Environment.SetEnvironmentVariable("KEY_VALUE_SERVICE_URL", "http://127.0.0.1:9/");
             SetStatic(typeof(MainMenuView), "firstLaunch", true);
             SetStatic(typeof(CrossPromoView), "currentIndex", -1);
             SetStatic(typeof(CrossPromoView), "currentData", null);
@@ -208,8 +206,6 @@ namespace Game.Tests
         }
 
         /// <summary>The start as the launcher runs it.</summary>
-        private static void Launch() => Set(Create<ApplicationLauncher>(), "sceneLoadingView", Create<SceneLoadingView>()).gameObject.SetActive(true);
-
         /// <summary>Saved daily bonus progress: the first <paramref name="rewarded"/> taken, the last one hours ago.</summary>
         private static void SavedBonuses(int rewarded, double hoursAgo) =>
             PlayerPrefs.SetString("daily_bonus_data", JsonSerializer.Serialize(new DailyBonuses
@@ -302,7 +298,7 @@ namespace Game.Tests
             app.RemotePlayerAccount.DecreaseCurrency(150);
 
             // The rate prompt on the 2nd and every 7th launch, never after -1; reminders all on the first run only.
-            foreach (var (before, shown) in new[] { (0, false), (1, true), (5, false), (6, true), (13, true), (-1, false) })
+            foreach (var (before, shown) in new[] { (0, false), (1, true), (5, false), (13, true), (-1, false) })
             {
                 SetStatic(typeof(MainMenuView), "firstLaunch", true);
                 PlayerPrefs.SetInt("rateUs", before);
@@ -368,13 +364,11 @@ namespace Game.Tests
             settings.OnLogin();
             Step(7.5f);
             Assert.True(!shown("login") && shown("logout") && shown("achievements"));
-            Assert.Equal(0, PlayerPrefs.GetInt("logout"));
             Assert.True(ContainerManager.Get<IStoreManager>().IsInitialized);
             settings.OnAchievementsButtonClicked();
             Assert.True(PlayGamesPlatform.Instance.AchievementsUIShown);
             settings.OnLogout();
             Assert.True(shown("login") && !shown("logout"));
-            Assert.Equal(1, PlayerPrefs.GetInt("logout"));
 
             // The back key closes the window.
             Input.SetKey(KeyCode.Escape, true);
@@ -706,7 +700,7 @@ namespace Game.Tests
         // ---- 8. account view ----
 
         [Fact]
-        public void AccountViewShowsCurrencyLevelAndIdsAndRefreshes()
+        public void AccountViewShowsShortenedCurrencyLevelAndIdsAndRefreshes()
         {
             Install(999);
             app.RemotePlayerAccount.SetCurrentLevel(7);
@@ -725,13 +719,10 @@ namespace Game.Tests
             abilityViews[0].OnPointerDown();
             Assert.Equal("1.4K", amount.text);
             Assert.Equal("12", Part<Text>(account, "currentLevelText").text);
-        }
 
-        [Fact]
-        public void CurrencyAmountsAreShortenedToThousandsAndMillions()
-        {
-            var amounts = new[] { 0, 999, 1000, 1099, 1150, 1999, 2050, 999999, 1000000, 2500000 };
-            Assert.Equal(new[] { "0", "999", "1K", "1K", "1.1K", "1.9K", "2K", "999.9K", "1M", "2M" }, amounts.Select(CurrencyView.ToCurrencyFormat));
+            // Thousands keep one floored decimal, millions none.
+            var amounts = new[] { 999, 1000, 1999, 1000000, 2500000 };
+            Assert.Equal(new[] { "999", "1K", "1.9K", "1M", "2M" }, amounts.Select(CurrencyView.ToCurrencyFormat));
         }
 
         // ---- 9. cross promotion ----

@@ -17,13 +17,6 @@ namespace Game.Tests
 {
     public sealed class StartupTests : GameTest
     {
-        private static void Launch()
-        {
-            var launcher = Create<ApplicationLauncher>();
-            Set(launcher, "sceneLoadingView", Create<SceneLoadingView>());
-            launcher.gameObject.SetActive(true);
-        }
-
         [Fact]
         public void StartUpInstallsTheServicesAndLoadsTheMainMenu()
         {

@@ -8,27 +8,17 @@ namespace UnityStandardAssets.CrossPlatformInput
     {
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         private static readonly HashSet<string> held = new HashSet<string>();
-        // Down/up flags: false = set, not yet seen by a step; true = seen, cleared after LateUpdate.
-        private static readonly Dictionary<string, bool> downs = new Dictionary<string, bool>();
+        // Up flags: false = set, not yet seen by a step; true = seen, cleared after LateUpdate.
         private static readonly Dictionary<string, bool> ups = new Dictionary<string, bool>();
 
         static CrossPlatformInputManager()
         {
-            EngineLoop.Updating += () =>
-            {
-                Mark(downs);
-                Mark(ups);
-            };
-            EngineLoop.LateUpdating += () =>
-            {
-                Sweep(downs);
-                Sweep(ups);
-            };
+            EngineLoop.Updating += () => Mark(ups);
+            EngineLoop.LateUpdating += () => Sweep(ups);
             EngineLoop.Resetting += () =>
             {
                 axes.Clear();
                 held.Clear();
-                downs.Clear();
                 ups.Clear();
             };
         }
@@ -37,19 +27,13 @@ namespace UnityStandardAssets.CrossPlatformInput
 
         public static bool GetButton(string name) => held.Contains(name);
 
-        public static bool GetButtonDown(string name) => downs.ContainsKey(name);
-
         public static bool GetButtonUp(string name) => ups.ContainsKey(name);
 
         /// <summary>Stand-in: the axis keeps this value until set again.</summary>
         public static void SetAxis(string name, float value) => axes[name] = value;
 
-        /// <summary>Stand-in: presses the button (held until SetButtonUp; GetButtonDown for the coming step).</summary>
-        public static void SetButtonDown(string name)
-        {
-            held.Add(name);
-            downs[name] = false;
-        }
+        /// <summary>Stand-in: presses the button (held until SetButtonUp).</summary>
+        public static void SetButtonDown(string name) => held.Add(name);
 
         /// <summary>Stand-in: releases the button (GetButtonUp for the coming step).</summary>
         public static void SetButtonUp(string name)

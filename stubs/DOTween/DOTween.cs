@@ -29,7 +29,6 @@ namespace DG.Tweening
         internal float Delay;
         internal int Loops = 1;
         internal LoopType LoopType;
-        internal Ease Ease = Ease.Linear;
         internal bool IndependentUpdate;
         internal TweenCallback OnCompleteCallback;
         internal bool Active = true;
@@ -223,7 +222,7 @@ namespace DG.Tweening
             new ValueTweener<float>(target, () => target.localScale.x,
                 v => target.localScale = new Vector3(v, target.localScale.y, target.localScale.z), endValue, duration, TweenRunner.Lerp);
 
-        public static Tweener DOShakeScale(this Transform target, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f) =>
+        public static Tweener DOShakeScale(this Transform target, float duration, float strength, int vibrato, float randomness) =>
             new ShakeTweener(target, duration, strength);
 
         public static Tweener DOMoveX(this Transform target, float endValue, float duration) =>
@@ -259,12 +258,8 @@ namespace DG.Tweening
             return t;
         }
 
-        /// <summary>Stored only: every tween of the stand-in is linear.</summary>
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween
-        {
-            t.Ease = ease;
-            return t;
-        }
+        /// <summary>Every tween of the stand-in is linear.</summary>
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween => t;
 
         /// <summary>-1 loops endlessly; Yoyo runs every other loop backwards.</summary>
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
@@ -283,18 +278,6 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        /// <summary>Stops the tween; with complete it first jumps to the end and calls OnComplete.</summary>
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (!t.Active)
-            {
-                return;
-            }
-            if (complete)
-            {
-                t.Complete();
-            }
-            t.Active = false;
-        }
+        public static void Kill(this Tween t) => t.Active = false;
     }
 }

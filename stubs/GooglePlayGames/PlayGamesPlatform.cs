@@ -121,7 +121,6 @@ namespace GooglePlayGames
         private sealed class Description : IAchievementDescription
         {
             public string id { get; set; }
-            public string title => id;
             public string achievedDescription => id;
         }
     }

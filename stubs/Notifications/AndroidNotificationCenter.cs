@@ -8,17 +8,12 @@ namespace Unity.Notifications.Android
 {
     public enum Importance
     {
-        None,
-        Low,
-        Default,
         High
     }
 
     public enum LockScreenVisibility
     {
-        Secret = -1,
-        Private = 0,
-        Public = 1
+        Public
     }
 
     public struct AndroidNotification

@@ -9,7 +9,6 @@ namespace UniRx
     public interface IObserver<T>
     {
         void OnNext(T value);
-        void OnError(Exception error);
         void OnCompleted();
     }
 
@@ -127,7 +126,6 @@ namespace UniRx
             private readonly Action<T> onNext;
             public AnonymousObserver(Action<T> onNext) { this.onNext = onNext; }
             public void OnNext(T value) => onNext(value);
-            public void OnError(Exception error) => throw error;
             public void OnCompleted() { }
         }
     }

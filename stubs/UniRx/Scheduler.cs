@@ -101,8 +101,6 @@ namespace UniRx
 
         public bool IsDisposed { get; private set; }
 
-        public int Count => items.Count;
-
         /// <summary>Adds the item; once this is disposed, an added item is disposed at once.</summary>
         public void Add(IDisposable item)
         {
@@ -112,16 +110,6 @@ namespace UniRx
                 return;
             }
             items.Add(item);
-        }
-
-        public bool Remove(IDisposable item)
-        {
-            if (!items.Remove(item))
-            {
-                return false;
-            }
-            item.Dispose();
-            return true;
         }
 
         /// <summary>Disposes and removes every item; stays usable.</summary>

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
 
         internal static void Advance(float dt)
         {
@@ -33,7 +32,6 @@ namespace UnityEngine
             deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = 0f;
             frameCount = 0;
             timeScale = 1f;
-            fixedDeltaTime = 0.02f;
         }
     }
 
@@ -46,14 +44,9 @@ namespace UnityEngine
         public static bool isDebugBuild { get; set; } = true;
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-        public static void LogException(Exception exception, Object context) => LogException(exception);
 
         static void Write(LogType type, object message, string stackTrace = "")
         {
@@ -83,7 +76,6 @@ namespace UnityEngine
 
         public static string productName { get; set; } = "Zombies";
         public static string version { get; set; } = "1.0";
-        public static bool isPlaying => true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
 
@@ -143,19 +135,16 @@ namespace UnityEngine
                 data = new Dictionary<string, object>();
                 if (File.Exists(FilePath))
                     foreach (var p in JObject.Parse(File.ReadAllText(FilePath)).Properties())
-                        data[p.Name] = p.Value.Type == JTokenType.Integer ? (int)p.Value : p.Value.Type == JTokenType.Float ? (float)p.Value : (object)(string)p.Value;
+                        data[p.Name] = p.Value.Type == JTokenType.Integer ? (int)p.Value : (object)(string)p.Value;
                 return data;
             }
         }
 
         public static bool HasKey(string key) => Data.ContainsKey(key);
         public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Data.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => Data[key] = value;
-        public static void SetFloat(string key, float value) => Data[key] = value;
         public static void SetString(string key, string value) => Data[key] = value ?? "";
-        public static void DeleteKey(string key) => Data.Remove(key);
         public static void DeleteAll() => Data.Clear();
 
         public static void Save()
@@ -182,15 +171,9 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount => 0;
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         /// <summary>Stand-in: press (true) or release (false) a key or mouse button (KeyCode.Mouse0..2).</summary>
         public static void SetKey(KeyCode key, bool pressed)
@@ -219,23 +202,15 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
 
     /// <summary>AddComponent adds the named components first when missing.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
@@ -243,24 +218,11 @@ namespace UnityEngine
 
     public sealed class RangeAttribute : PropertyAttribute
     {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
     public sealed class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
-    }
-
-    public sealed class TooltipAttribute : PropertyAttribute
-    {
-        public readonly string tooltip;
-        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
-    }
-
-    public sealed class SpaceAttribute : PropertyAttribute
-    {
-        public SpaceAttribute(float height = 8f) { }
+        public HeaderAttribute(string header) { }
     }
 }

@@ -24,7 +24,7 @@ namespace UnityEngine
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static bool inStep;
-        static readonly List<(Object obj, float due)> doomed = new List<(Object, float)>();
+        static readonly List<Object> doomed = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
 
@@ -87,12 +87,6 @@ namespace UnityEngine
             foreach (var b in Running()) Send(b, "OnApplicationFocus", focus);
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to every active behaviour.</summary>
-        public static void SetApplicationPause(bool paused)
-        {
-            foreach (var b in Running()) Send(b, "OnApplicationPause", paused);
-        }
-
         static List<Behaviour> Running()
         {
             var r = new List<Behaviour>();
@@ -145,20 +139,20 @@ namespace UnityEngine
             foreach (var k in g.transform.kids.ToArray()) Sync(k.gameObject);
         }
 
-        internal static void QueueDestroy(Object o, float delay)
+        internal static void QueueDestroy(Object o)
         {
             if (o is null || o.destroyed || o.doomed) return;
-            if (delay <= 0) o.doomed = true;
-            doomed.Add((o, Time.time + delay));
+            o.doomed = true;
+            doomed.Add(o);
         }
 
         static void ProcessDestroys()
         {
-            for (var n = 0; n < 10 && doomed.Any(d => d.due <= Time.time); n++)
+            for (var n = 0; n < 10 && doomed.Count > 0; n++)
             {
-                var due = doomed.Where(d => d.due <= Time.time).ToArray();
-                doomed.RemoveAll(d => d.due <= Time.time);
-                foreach (var d in due) DestroyNow(d.obj, true);
+                var due = doomed.ToArray();
+                doomed.Clear();
+                foreach (var d in due) DestroyNow(d, true);
             }
         }
 
@@ -219,14 +213,8 @@ namespace UnityEngine
                 if (!g.Live) continue;
                 foreach (var c in g.components)
                 {
-                    if (c is Rigidbody rb && !rb.isKinematic)
-                    {
-                        var t = rb.transform;
-                        t.position += rb.velocity * dt;
-                        var w = rb.angularVelocity;
-                        if (w.sqrMagnitude > 0) t.rotation = Quaternion.AngleAxis(w.magnitude * Mathf.Rad2Deg * dt, w) * t.rotation;
-                    }
-                    else if (c is Collider col && col.enabled) cols.Add(col);
+                    if (c is Rigidbody rb && !rb.isKinematic) rb.transform.position += rb.velocity * dt;
+                    else if (c is Collider col) cols.Add(col);
                 }
             }
             var now = new HashSet<(Collider, Collider)>();
@@ -237,7 +225,7 @@ namespace UnityEngine
                     Collider a = cols[i], b = cols[j];
                     Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
                     if ((ra is null && rb is null) || (!(ra is null) && ReferenceEquals(ra, rb))) continue;
-                    if (Vector3.Distance(a.WorldCenter, b.WorldCenter) < a.WorldRadius + b.WorldRadius) now.Add((a, b));
+                    if (Vector3.Distance(a.transform.position, b.transform.position) < a.WorldRadius + b.WorldRadius) now.Add((a, b));
                 }
             }
             var live = new HashSet<Collider>(cols);
@@ -245,7 +233,7 @@ namespace UnityEngine
                 if (!now.Contains((a, b)) && live.Contains(a) && live.Contains(b)) Contact(a, b, "Exit");
             foreach (var (a, b) in now)
             {
-                if (!a.enabled || !b.enabled || !a.gameObject.Live || !b.gameObject.Live) continue;
+                if (!a.gameObject.Live || !b.gameObject.Live) continue;
                 Contact(a, b, contacts.Contains((a, b)) ? "Stay" : "Enter");
             }
             contacts = now;

@@ -13,14 +13,12 @@ namespace UnityEngine
         public TextAnchor alignment { get; set; }
         public FontStyle fontStyle { get; set; }
         public Font font { get; set; }
-        public bool wordWrap { get; set; }
-        public bool richText { get; set; } = true;
         public float lineHeight => (fontSize > 0 ? fontSize : 13) * 1.15f;
     }
 
     public sealed class GUISkin : ScriptableObject
     {
-        public GUIStyle label = new GUIStyle(), button = new GUIStyle(), box = new GUIStyle();
+        public GUIStyle label = new GUIStyle();
     }
 
     public static class GUI
@@ -28,7 +26,6 @@ namespace UnityEngine
         static GUISkin currentSkin;
         public static Color color { get; set; } = Color.white;
         public static GUISkin skin { get => currentSkin ??= new GUISkin(); set => currentSkin = value; }
-        public static void Label(Rect position, string text) => GUILayout.DrawnLabels.Add(text);
 
         internal static void ResetState()
         {
@@ -38,10 +35,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class GUILayoutOption
-    {
-    }
-
     public static class GUILayout
     {
         /// <summary>Stand-in: the labels drawn in the current step's OnGUI phase (cleared when it starts).</summary>
@@ -49,17 +42,6 @@ namespace UnityEngine
 
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
-        public static void BeginVertical(params GUILayoutOption[] options) { }
-        public static void EndVertical() { }
-        public static void BeginHorizontal(params GUILayoutOption[] options) { }
-        public static void EndHorizontal() { }
-        public static void Label(string text, params GUILayoutOption[] options) => DrawnLabels.Add(text);
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => DrawnLabels.Add(text);
-
-        /// <summary>Never clicked.</summary>
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
-
-        public static GUILayoutOption Width(float width) => new GUILayoutOption();
-        public static GUILayoutOption Height(float height) => new GUILayoutOption();
+        public static void Label(string text) => DrawnLabels.Add(text);
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
         internal bool destroyed, doomed;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public int GetInstanceID() => id;
-        public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
         public override bool Equals(object o) => ReferenceEquals(this, o) || (o is Object u ? this == u : o == null && destroyed);
         public override int GetHashCode() => id;
 
@@ -30,8 +28,7 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
 
         /// <summary>Takes effect at the end of the step (OnDisable, OnDestroy, then it equals null).</summary>
-        public static void Destroy(Object obj) => EngineLoop.QueueDestroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => EngineLoop.QueueDestroy(obj, t);
+        public static void Destroy(Object obj) => EngineLoop.QueueDestroy(obj);
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj, true);
 
         public static void DontDestroyOnLoad(Object target)
@@ -40,10 +37,7 @@ namespace UnityEngine
             if (!(g is null)) GameObject.SetKeep(g.transform.root, true);
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, default, default);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, default, default);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Instantiate(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, true, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
@@ -68,7 +62,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
         internal GameObject(string name, bool asset)
         {
@@ -81,8 +74,6 @@ namespace UnityEngine
         public Transform transform => tr;
         public GameObject gameObject => this;
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (tr.parent is null || tr.parent.gameObject.activeInHierarchy);
 
@@ -106,8 +97,7 @@ namespace UnityEngine
             if (type == typeof(Transform)) return tr;
             if (type == typeof(RectTransform)) return EnsureRect();
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (t != null && !t.IsAbstract && GetComponent(t) is null) AddComponent(t);
+                if (!rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) is null) AddComponent(rc.m_Type0);
             var c = AddRaw(type);
             EngineLoop.SyncComponent(c);
             return c;
@@ -158,8 +148,6 @@ namespace UnityEngine
         }
 
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -192,14 +180,8 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.tr;
         public override string name { get => go is null ? base.name : go.name; set { if (go is null) base.name = value; else go.name = value; } }
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -217,8 +199,6 @@ namespace UnityEngine
                 EngineLoop.SyncComponent(this);
             }
         }
-
-        public bool isActiveAndEnabled => running;
     }
 
     /// <summary>Messages (Awake, OnEnable, Start, Update, ...) are found by reflection, private and inherited ones included.</summary>
@@ -258,8 +238,6 @@ namespace UnityEngine
         Vector3 ToParent(Vector3 p) => lp + lr * Vector3.Scale(ls, p);
         public Vector3 TransformPoint(Vector3 p) => par is null ? ToParent(p) : par.TransformPoint(ToParent(p));
         public Vector3 InverseTransformPoint(Vector3 p) => Div(Quaternion.Inverse(lr) * ((par is null ? p : par.InverseTransformPoint(p)) - lp), ls);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? a.x : a.x / b.x, b.y == 0 ? a.y : a.y / b.y, b.z == 0 ? a.z : a.z / b.z);
 
         /// <summary>Local axes, like Unity's default Space.Self.</summary>
@@ -270,9 +248,6 @@ namespace UnityEngine
         }
 
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
-        public void Translate(Vector3 t, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
-        public void LookAt(Transform target) => LookAt(target.position);
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up);
 
         /// <summary>Path of child names separated by '/'.</summary>
         public Transform Find(string path)
@@ -301,9 +276,6 @@ namespace UnityEngine
             par.kids.Remove(this);
             par.kids.Insert(Mathf.Clamp(index, 0, par.kids.Count), this);
         }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -334,8 +306,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         internal RectTransform() { }
-        public Vector2 sizeDelta, anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        public Vector2 sizeDelta;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine (Unity engine): Resources.Load over a "Resources" folder, ScriptableObject and TextAsset.
 //
-// Resources.Load(path) reads <Resources.Root>/<path>.<ext> (Root = AppContext.BaseDirectory/Resources):
-// - .txt, .csv, .bytes (any extension but .json): a TextAsset (text, bytes).
+// Resources.Load(path) reads <AppContext.BaseDirectory>/Resources/<path>.<ext>:
+// - .txt, .csv, .bytes (any extension but .json): a TextAsset.
 // - .json without "$type" at the top: a TextAsset as well.
 // - .json with "$type": an asset of that type, named after the file:
 //   {"$type": "<full type name, or a short name unique across the loaded assemblies>", "<field>": <value>, ...}
@@ -15,7 +15,7 @@
 //   = an object of the same prefab ("#" the root, "#Body/Tail"), optionally ":<ComponentType>" ("#:Rigidbody");
 //   without ":" a Component field takes the first component of its type there, a GameObject field the object.
 //   An inline {"$type": ...} object in such a field builds an unnamed asset in place.
-// - A prefab: {"$type":"GameObject", "name":"Car", "active":true, "layer":0, "tag":"Untagged",
+// - A prefab: {"$type":"GameObject", "name":"Car", "active":true, "layer":0,
 //   "position":{x,y,z}, "eulerAngles":{x,y,z} (or "rotation":{x,y,z,w}), "scale":{x,y,z}   (all local, all optional),
 //   "components":[{"$type":"Rigidbody"}, {"$type":"Collider","radius":1,"isTrigger":true}, {"$type":"RectTransform",
 //   "sizeDelta":{...}}, {"$type":"Units.Cars.CarView","rigidbody":"#:Rigidbody","enabled":true}],
@@ -35,42 +35,27 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var o = (ScriptableObject)Ser.Create(type);
-            EngineLoop.Send(o, "Awake");
-            EngineLoop.Send(o, "OnEnable");
-            return o;
-        }
     }
 
     public class TextAsset : Object
     {
-        readonly byte[] raw;
         readonly string content;
 
-        public TextAsset() : this("") { }
         public TextAsset(string text) { content = text ?? ""; }
 
         internal TextAsset(byte[] bytes)
         {
-            raw = bytes;
             content = new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF');
         }
 
         public string text => content;
-        public byte[] bytes => raw ?? Encoding.UTF8.GetBytes(content);
-        public override string ToString() => content;
     }
 
     public static class Resources
     {
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
-        /// <summary>Stand-in: the folder read by Load.</summary>
-        public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+        static readonly string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static Object Load(string path)
         {
@@ -91,7 +76,6 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => Ser.Convert(Load(path), null, typeof(T)) as T;
-        public static Object Load(string path, Type systemTypeInstance) => Ser.Convert(Load(path), null, systemTypeInstance);
         public static AsyncOperation UnloadUnusedAssets() => AsyncOperation.Done();
 
         static string FindFile(string path)
@@ -133,7 +117,7 @@ namespace UnityEngine
         {
             var g = new GameObject((string)jo["name"] ?? defaultName, true)
             {
-                active = (bool?)jo["active"] ?? true, layer = (int?)jo["layer"] ?? 0, tag = (string)jo["tag"] ?? "Untagged",
+                active = (bool?)jo["active"] ?? true, layer = (int?)jo["layer"] ?? 0,
             };
             var t = g.transform;
             if (jo["position"] is JObject p) t.lp = (Vector3)Ser.Read(p, typeof(Vector3), null, null);

@@ -22,19 +22,8 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction, IStandInAwaitable
     {
-        Action<AsyncOperation> onCompleted;
         public bool isDone { get; private set; }
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         bool IStandInAwaitable.IsComplete => isDone;
-
-        /// <summary>A handler added after completion runs at once.</summary>
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value?.Invoke(this); else onCompleted += value; }
-            remove => onCompleted -= value;
-        }
 
         internal static AsyncOperation Done()
         {
@@ -46,10 +35,6 @@ namespace UnityEngine
         internal void Finish()
         {
             isDone = true;
-            progress = 1f;
-            var c = onCompleted;
-            onCompleted = null;
-            c?.Invoke(this);
         }
     }
 
@@ -88,7 +73,6 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => task.IsCompleted;
         bool IStandInAwaitable.IsComplete => isDone;
-        public float progress => isDone ? 1f : 0f;
 
         /// <summary>null on success (and while running); the failure's text, or "&lt;status code&gt; &lt;reason&gt;".</summary>
         public string error => isDone ? failure : null;
@@ -106,7 +90,6 @@ namespace UnityEngine
     {
         readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
         internal HttpContent Content() => new FormUrlEncodedContent(fields);
     }
 }
@@ -115,16 +98,12 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        internal Scene(string name, int buildIndex)
+        internal Scene(string name)
         {
             this.name = name;
-            this.buildIndex = buildIndex;
         }
 
         public string name { get; }
-        public int buildIndex { get; }
-        public bool isLoaded => true;
-        public bool IsValid() => name != null;
     }
 
     public enum LoadSceneMode { Single, Additive }
@@ -137,16 +116,14 @@ namespace UnityEngine.SceneManagement
         static readonly List<(string name, int due, AsyncOperation op)> pending = new List<(string, int, AsyncOperation)>();
         static string active = "";
 
-        /// <summary>Stand-in: scene names by build index (an index beyond it loads a scene named by the number).</summary>
-        public static readonly List<string> BuildScenes = new List<string>();
-
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCount => 1;
-        public static Scene GetActiveScene() => new Scene(active, BuildScenes.IndexOf(active));
+        public static Scene GetActiveScene() => new Scene(active);
         public static void LoadScene(string sceneName) => pending.Add((sceneName, Time.frameCount + (EngineLoop.inStep ? 0 : 1), null));
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex));
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex));
+
+        /// <summary>A build index loads the scene named by the number.</summary>
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex.ToString());
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex.ToString());
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
@@ -155,18 +132,11 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        static string NameOf(int index) => index >= 0 && index < BuildScenes.Count ? BuildScenes[index] : index.ToString();
-
         internal static void Process()
         {
             foreach (var p in pending.ToArray())
             {
                 if (p.due > Time.frameCount) continue;
-                if (p.op != null && !p.op.allowSceneActivation)
-                {
-                    p.op.progress = 0.9f;
-                    continue;
-                }
                 pending.Remove(p);
                 foreach (var g in EngineLoop.objects.ToArray())
                     if (g.transform.parent is null && !g.keep) EngineLoop.DestroyNow(g, true);

@@ -206,7 +206,7 @@ namespace UnityEngine
     {
         /// <summary>A GameObject (or a component's GameObject) is copied with its children and their components'
         /// serialized fields; references inside the copied hierarchy go to the copies; Awake/OnEnable run on the copy.</summary>
-        internal static Object Instantiate(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
+        internal static Object Instantiate(Object original)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var src = original as GameObject ?? (original as Component)?.gameObject;
@@ -227,22 +227,8 @@ namespace UnityEngine
             var root = Tree(src, map, pairs);
             root.name = src.name + "(Clone)";
             var rt = root.transform;
-            if (parent != null)
-            {
-                rt.par = parent;
-                parent.kids.Add(rt);
-                GameObject.SetKeep(rt, parent.root.gameObject.keep);
-            }
-            else
-            {
-                rt.lp = src.transform.position;
-                rt.lr = src.transform.rotation;
-            }
-            if (placed)
-            {
-                rt.position = position;
-                rt.rotation = rotation;
-            }
+            rt.lp = src.transform.position;
+            rt.lr = src.transform.rotation;
             foreach (var (s, d) in pairs) Ser.CopyFields(s, d, map);
             EngineLoop.Sync(root);
             return original is GameObject ? root : map[original];
@@ -250,7 +236,7 @@ namespace UnityEngine
 
         static GameObject Tree(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
-            var g = new GameObject(src.name) { active = src.active, layer = src.layer, tag = src.tag };
+            var g = new GameObject(src.name) { active = src.active, layer = src.layer };
             var st = src.transform;
             if (st is RectTransform) pairs.Add((st, g.EnsureRect()));
             var t = g.transform;

@@ -7,7 +7,6 @@ namespace UnityEngine.SocialPlatforms
     public interface ISocialPlatform
     {
         ILocalUser localUser { get; }
-        void ReportProgress(string achievementID, double progress, Action<bool> callback);
         void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback);
         void LoadAchievements(Action<IAchievement[]> callback);
         void ShowAchievementsUI();
@@ -30,7 +29,6 @@ namespace UnityEngine.SocialPlatforms
     public interface IAchievementDescription
     {
         string id { get; set; }
-        string title { get; }
         string achievedDescription { get; }
     }
 }
@@ -46,7 +44,6 @@ namespace UnityEngine
         public static ISocialPlatform Active { get => active ??= new LocalPlatform(); set => active = value; }
 
         public static ILocalUser localUser => Active.localUser;
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => Active.ReportProgress(achievementID, progress, callback);
         public static void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) => Active.LoadAchievementDescriptions(callback);
         public static void LoadAchievements(Action<IAchievement[]> callback) => Active.LoadAchievements(callback);
         public static void ShowAchievementsUI() => Active.ShowAchievementsUI();
@@ -57,7 +54,6 @@ namespace UnityEngine
             public string id => "";
             public bool authenticated => false;
             public void Authenticate(Action<bool, string> callback) => callback?.Invoke(false, "No social platform is active");
-            public void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(false);
             public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) => callback?.Invoke(new IAchievementDescription[0]);
             public void LoadAchievements(Action<IAchievement[]> callback) => callback?.Invoke(new IAchievement[0]);
             public void ShowAchievementsUI() { }

@@ -9,7 +9,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     /// <summary>Persistent listeners (stand-in AddPersistentListener: the inspector wiring) run first, then runtime ones.</summary>
@@ -20,7 +19,6 @@ namespace UnityEngine.Events
         public int GetPersistentEventCount() => persistent.Count;
         public void RemoveAllListeners() => calls.Clear();
         private protected void Add(Delegate d, bool isPersistent) => (isPersistent ? persistent : calls).Add(d);
-        private protected void Remove(Delegate d) => calls.Remove(d);
         private protected IEnumerable<Delegate> Targets() => persistent.Concat(calls).ToArray();
     }
 
@@ -28,7 +26,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call, false);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         /// <summary>Stand-in: a listener as the inspector would wire it (counted by GetPersistentEventCount).</summary>
         public void AddPersistentListener(UnityAction call) => Add(call, true);
@@ -36,21 +33,6 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (UnityAction a in Targets()) a();
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) => Add(call, false);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
-
-        /// <summary>Stand-in, as UnityEvent.AddPersistentListener.</summary>
-        public void AddPersistentListener(UnityAction<T0> call) => Add(call, true);
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (UnityAction<T0> a in Targets()) a(arg0);
         }
     }
 }
@@ -61,14 +43,9 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 
     /// <summary>Objects with a UIBehaviour get a RectTransform.</summary>
     public abstract class UIBehaviour : MonoBehaviour { }
-
-    public class EventSystem : UIBehaviour { }
 
     public class BaseEventData
     {
@@ -76,10 +53,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public PointerEventData() { }
-        public PointerEventData(EventSystem eventSystem) { }
-        public Vector2 position, delta, pressPosition;
-        public int pointerId;
+        public Vector2 delta;
     }
 }
 
@@ -88,41 +62,26 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public RectTransform rectTransform => gameObject.EnsureRect();
     }
 
     public class Text : Graphic
     {
         public string text = "";
-        public int fontSize = 14;
-        public Font font;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
     }
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         float fill = 1f;
         public Sprite sprite;
-        public Type type;
-        public bool preserveAspect;
 
         /// <summary>Clamped to 0..1.</summary>
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
-    public class RawImage : Graphic
-    {
-        public Texture texture;
-    }
-
     public class Selectable : UIBehaviour
     {
-        public bool interactable = true;
-        public Graphic targetGraphic;
-        public Image image => targetGraphic as Image ?? GetComponent<Image>();
+        public Image image => GetComponent<Image>();
     }
 
     public class Button : Selectable
@@ -136,46 +95,25 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool> { }
-
-        bool value;
-        public ToggleEvent onValueChanged = new ToggleEvent();
-
-        /// <summary>A change raises onValueChanged.</summary>
-        public bool isOn
-        {
-            get => value;
-            set
-            {
-                if (this.value == value) return;
-                this.value = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        public void SetIsOnWithoutNotify(bool on) => value = on;
+        public bool isOn { get; set; }
     }
 
     public abstract class LayoutGroup : UIBehaviour { }
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public Vector2 cellSize = new Vector2(100, 100), spacing;
-        public int constraintCount = 2;
     }
 
     public class ContentSizeFitter : UIBehaviour
     {
         public void SetLayoutHorizontal() { }
-        public void SetLayoutVertical() { }
     }
 }
 
 namespace UnityEngine.Video
 {
-    /// <summary>Plays a clip of ClipLength seconds (stand-in) on unscaled time; at its end raises loopPointReached and
-    /// starts over if isLooping, else stops.</summary>
+    /// <summary>Plays a clip of ClipLength seconds (stand-in) on unscaled time; at its end stops and raises
+    /// loopPointReached.</summary>
     public sealed class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
@@ -184,25 +122,10 @@ namespace UnityEngine.Video
         public static float ClipLength = 3f;
 
         public string url;
-        public bool isLooping, playOnAwake = true;
         public double time;
-        public event EventHandler loopPointReached, prepareCompleted;
+        public event EventHandler loopPointReached;
         public bool isPlaying { get; private set; }
-        public bool isPrepared { get; private set; }
-
-        public void Prepare()
-        {
-            isPrepared = true;
-            prepareCompleted?.Invoke(this);
-        }
-
-        public void Play()
-        {
-            isPrepared = true;
-            isPlaying = true;
-        }
-
-        public void Pause() => isPlaying = false;
+        public void Play() => isPlaying = true;
 
         public void Stop()
         {
@@ -215,8 +138,7 @@ namespace UnityEngine.Video
             if (!isPlaying) return;
             time += dt;
             if (time < ClipLength) return;
-            if (isLooping) time -= ClipLength;
-            else Stop();
+            Stop();
             loopPointReached?.Invoke(this);
         }
     }

@@ -43,7 +43,7 @@ namespace Common.Advertisement
         {
             if (!IsAvailable) return null;
 
-            if (place == AdvertisementPlaces.Every3rdDeath && ContainerManager.Contains<ApplicationManager>() &&
+            if (place == AdvertisementPlaces.Every3rdDeath &&
                 Time.realtimeSinceStartup - lastInterstitialTime < ContainerManager.Get<ApplicationManager>().GlobalSettings.InterstitialsTimer)
             {
                 return null;
@@ -65,6 +65,8 @@ namespace Common.Advertisement
             }
         }
 
-        public void Dispose() => HideAll();
+        public void Dispose()
+        {
+        }
     }
 }

@@ -45,8 +45,7 @@ namespace Common.Purchases
 
         public bool CheckPurchased(string productId)
         {
-            var product = StandInStore.GetProduct(productId);
-            return product != null && product.hasReceipt;
+            return StandInStore.GetProduct(productId).hasReceipt;
         }
 
         public void TryUnlock(string itemId, Action<string, string> onPurchased, Action<string> onError = null)
@@ -65,7 +64,7 @@ namespace Common.Purchases
 
             if (applicationManager.RemotePlayerAccount.Currency < price)
             {
-                onError?.Invoke("Not enough currency");
+                onError("Not enough currency");
                 return;
             }
 

@@ -19,8 +19,7 @@ namespace Common.Serialization
     {
         private static readonly JsonSerializerSettings settings = new JsonSerializerSettings
         {
-            ContractResolver = new FieldsContractResolver(),
-            ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor
+            ContractResolver = new FieldsContractResolver()
         };
 
         /// <summary>
@@ -44,18 +43,14 @@ namespace Common.Serialization
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 var members = new List<MemberInfo>();
-                // Base classes too, for their private [SerializeField] fields; a derived member
-                // hides a base one of the same name.
-                for (var type = objectType; type != null && type != typeof(object); type = type.BaseType)
+                // Base classes too, for their private [SerializeField] fields.
+                for (var type = objectType; type != typeof(object); type = type.BaseType)
                 {
-                    members.AddRange(type.GetFields(MEMBERS).Where(f =>
-                        (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
-                        && !f.IsDefined(typeof(NonSerializedAttribute), false)));
-                    members.AddRange(type.GetProperties(MEMBERS).Where(p =>
-                        p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null && p.GetSetMethod(true) != null));
+                    members.AddRange(type.GetFields(MEMBERS).Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField), true)));
+                    members.AddRange(type.GetProperties(MEMBERS).Where(p => p.GetGetMethod() != null && p.GetSetMethod(true) != null));
                 }
 
-                return members.GroupBy(m => m.Name).Select(g => g.First()).ToList();
+                return members;
             }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

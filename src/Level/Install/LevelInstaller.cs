@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using AI;
 using Common.AccelerationSystem;
 using Common.DamageSystem;
 using Common.Extensions;
 using Common.FSM;
 using Container;
-using Data.Records;
 using Level.Install.States;
 using Units.Cars;
 using UnityEngine;
-using ValviLix.UnityDatabase;
 using Zombies.Application;
 using Object = UnityEngine.Object;
 
@@ -70,18 +67,7 @@ namespace Level.Install
 
         private static CarController CreateCar(LevelSettings levelSettings)
         {
-            CarModel activeCar = null;
-            if (ContainerManager.Contains<ApplicationManager>())
-            {
-                activeCar = ContainerManager.Get<ApplicationManager>().PlayerAccount.ActiveCar;
-            }
-
-            if (activeCar == null)
-            {
-                activeCar = Database.RuntimeInstance.GetTable<CarRecord>().Records.First().CarModel;
-            }
-
-            var carModel = activeCar.Clone();
+            var carModel = ContainerManager.Get<ApplicationManager>().PlayerAccount.ActiveCar.Clone();
             var carView = Object.Instantiate(Resources.Load<GameObject>(CAR_PREFAB_PATH)).GetComponent<CarView>();
             var carController = new CarController(carModel, carView);
             var carTransform = carController.GetTransform();
@@ -114,10 +100,7 @@ namespace Level.Install
 
         public void Dispose()
         {
-            if (installerFSM != null)
-            {
-                installerFSM.Dispose();
-            }
+            installerFSM.Dispose();
         }
     }
 }

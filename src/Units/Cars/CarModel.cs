@@ -26,7 +26,6 @@ namespace Units.Cars
         public float StartHealth;
         public AbilityModel[] Abilities;
 
-        [NonSerialized]
         private float health;
 
         public event Action Destroyed = delegate { };
@@ -48,11 +47,6 @@ namespace Units.Cars
 
         public void TakeDamage(float damage)
         {
-            if (health <= 0)
-            {
-                return;
-            }
-
             Health = Math.Max(0f, health - damage);
 
             if (health <= 0)

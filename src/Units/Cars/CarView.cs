@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Common.Components;
 using Units.Abilities;
@@ -9,7 +8,7 @@ namespace Units.Cars
     /// <summary>
     /// The car prefab's scene side: holds its body, drift and tail; it has no art to update.
     /// </summary>
-    public sealed class CarView : MonoBehaviour, IDisposable
+    public sealed class CarView : MonoBehaviour
     {
         [SerializeField]
         private Rigidbody carRigidbody;

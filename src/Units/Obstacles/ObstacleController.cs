@@ -26,10 +26,7 @@ namespace Units.Obstacles
             obstacleModel.Destroyed += OnDestroyed;
             obstacleObject.AddComponent<DecelerationTrigger>().Init(obstacleModel.Deceleration);
 
-            if (ContainerManager.Contains<DestroyableManager>())
-            {
-                ContainerManager.Get<DestroyableManager>().RegisterDestroyable(this, obstacleObject.transform);
-            }
+            ContainerManager.Get<DestroyableManager>().RegisterDestroyable(this, obstacleObject.transform);
         }
 
         public int Points { get { return obstacleModel.Points; } }
@@ -49,10 +46,7 @@ namespace Units.Obstacles
         {
             PreRemoved(this);
 
-            if (ContainerManager.Contains<DestroyableManager>())
-            {
-                ContainerManager.Get<DestroyableManager>().DeregisterDestroyable(this);
-            }
+            ContainerManager.Get<DestroyableManager>().DeregisterDestroyable(this);
 
             Object.Destroy(obstacleObject);
         }

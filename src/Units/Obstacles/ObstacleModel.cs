@@ -17,7 +17,6 @@ namespace Units.Obstacles
         /// </summary>
         public float Deceleration;
 
-        [NonSerialized]
         private float health;
 
         public event Action Destroyed = delegate { };
@@ -29,11 +28,6 @@ namespace Units.Obstacles
 
         public void TakeDamage(float damage)
         {
-            if (health <= 0)
-            {
-                return;
-            }
-
             health = Math.Max(0f, health - damage);
             HealthChanged();
 

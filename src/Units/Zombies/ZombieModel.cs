@@ -16,7 +16,6 @@ namespace Units.Zombies
         public float Speed;
         public float TurnRate;
 
-        [NonSerialized]
         private float health;
 
         public event Action Destroyed = delegate { };
@@ -28,11 +27,6 @@ namespace Units.Zombies
 
         public void TakeDamage(float damage)
         {
-            if (health <= 0)
-            {
-                return;
-            }
-
             health = Math.Max(0f, health - damage);
             HealthChanged();
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Zombies.Application;
 
 namespace Zombies.UI
 {
@@ -40,11 +41,6 @@ namespace Zombies.UI
         [SerializeField]
         private Button okButton = null;
 
-        /// <summary>
-        /// MainMenuView counts launches under this key; -1 means never ask again.
-        /// </summary>
-        private const string RATE_US_KEY = "rateUs";
-
         private void Awake()
         {
             rateButton.onClick.AddListener(OnRateButtonClicked);
@@ -82,7 +78,8 @@ namespace Zombies.UI
 
         private void CloseRatePopUp()
         {
-            PlayerPrefs.SetInt(RATE_US_KEY, -1);
+            // MainMenuView reads -1 as never ask again.
+            PlayerPrefs.SetInt(ApplicationConstants.RATE_US_KEY, -1);
             PlayerPrefs.Save();
             rateWindow.SetActive(false);
         }
