@@ -11,24 +11,13 @@ namespace GooglePlayGames
     public sealed class PlayGamesPlatform : ISocialPlatform
     {
         private static PlayGamesPlatform instance;
-        private static List<Action> pending = new List<Action>();
 
         private readonly PlayGamesLocalUser user = new PlayGamesLocalUser();
         private readonly Dictionary<string, double> progress = new Dictionary<string, double>();
 
         static PlayGamesPlatform()
         {
-            EngineLoop.Updating += () =>
-            {
-                var due = pending;
-                pending = new List<Action>();
-                due.ForEach(a => a());
-            };
-            EngineLoop.Resetting += () =>
-            {
-                instance = null;
-                pending.Clear();
-            };
+            EngineLoop.Resetting += () => instance = null;
         }
 
         private PlayGamesPlatform() { }
@@ -85,8 +74,6 @@ namespace GooglePlayGames
             Debug.Log("PlayGames: achievements UI shown");
         }
 
-        private static void RunNextStep(Action action) => pending.Add(action);
-
         private sealed class PlayGamesLocalUser : ILocalUser
         {
             public string id { get; set; } = "";
@@ -96,7 +83,7 @@ namespace GooglePlayGames
             public void Authenticate(Action<bool, string> callback)
             {
                 var playerId = Environment.GetEnvironmentVariable("PLAY_GAMES_PLAYER_ID");
-                RunNextStep(() =>
+                EngineLoop.RunNextStep(() =>
                 {
                     if (string.IsNullOrEmpty(playerId))
                     {

@@ -9,22 +9,13 @@ namespace UnityEngine.Purchasing
     {
         private static readonly Dictionary<string, Product> products = new Dictionary<string, Product>();
         private static readonly HashSet<string> owned = new HashSet<string>();
-        private static readonly List<(int frame, Action answer)> pending = new List<(int, Action)>();
 
         static StandInStore()
         {
-            EngineLoop.Updating += () =>
-            {
-                // Only what was asked before this step, so an answer never comes in the step that asked.
-                var due = pending.FindAll(p => p.frame < Time.frameCount);
-                pending.RemoveAll(p => p.frame < Time.frameCount);
-                due.ForEach(p => p.answer());
-            };
             EngineLoop.Resetting += () =>
             {
                 products.Clear();
                 owned.Clear();
-                pending.Clear();
             };
         }
 
@@ -38,7 +29,7 @@ namespace UnityEngine.Purchasing
         }
 
         /// <summary>Answers onInitialized on the next step.</summary>
-        public static void Initialize(Action onInitialized) => pending.Add((Time.frameCount, onInitialized));
+        public static void Initialize(Action onInitialized) => EngineLoop.RunNextStep(onInitialized);
 
         /// <summary>The product of that id, null when unknown.</summary>
         public static Product GetProduct(string id) => products.TryGetValue(id, out var product) ? product : null;
@@ -46,7 +37,7 @@ namespace UnityEngine.Purchasing
         /// <summary>On the next step: onSuccess(product, transaction id) for a product marked owned, else onFailure(reason).</summary>
         public static void Purchase(string id, Action<Product, string> onSuccess, Action<string> onFailure)
         {
-            pending.Add((Time.frameCount, () =>
+            EngineLoop.RunNextStep(() =>
             {
                 var product = GetProduct(id);
                 if (product == null)
@@ -61,7 +52,7 @@ namespace UnityEngine.Purchasing
                 {
                     onFailure("PaymentDeclined");
                 }
-            }));
+            });
         }
 
         /// <summary>Stand-in only: a test marks a product owned (bought and paid).</summary>

@@ -10,16 +10,13 @@ namespace SpilGames.Unity
     public static class Spil
     {
         private static SpilInstance instance;
-        private static List<Action> pending = new List<Action>();
 
         static Spil()
         {
-            EngineLoop.Updating += OnUpdating;
             EngineLoop.Resetting += () =>
             {
                 instance = null;
                 IsInited = false;
-                pending.Clear();
             };
         }
 
@@ -35,26 +32,13 @@ namespace SpilGames.Unity
                 {
                     var created = instance = new SpilInstance();
                     Debug.Log("Spil: initialising");
-                    RunNextStep(() =>
+                    EngineLoop.RunNextStep(() =>
                     {
                         IsInited = true;
                         created.RaisePrivacyPolicyStatus(true);
                     });
                 }
                 return instance;
-            }
-        }
-
-        /// <summary>Stand-in: runs the action in the next engine step (never inside the current call); Reset drops it.</summary>
-        internal static void RunNextStep(Action action) => pending.Add(action);
-
-        private static void OnUpdating()
-        {
-            var due = pending;
-            pending = new List<Action>();
-            foreach (var action in due)
-            {
-                action();
             }
         }
     }
@@ -81,7 +65,7 @@ namespace SpilGames.Unity
 
         /// <summary>Answers OnServerTimeRequestSuccess(DateTime.UtcNow.Ticks) on the next step.</summary>
         public void RequestServerTime() =>
-            Spil.RunNextStep(() =>
+            EngineLoop.RunNextStep(() =>
             {
                 Debug.Log("Spil: server time answered");
                 OnServerTimeRequestSuccess?.Invoke(DateTime.UtcNow.Ticks);
@@ -116,7 +100,7 @@ namespace SpilGames.Unity
                 }
             }
             values = loaded;
-            Spil.RunNextStep(owner.RaiseFirebaseRemoteConfigUpdated);
+            EngineLoop.RunNextStep(owner.RaiseFirebaseRemoteConfigUpdated);
         }
 
         /// <summary>The fetched value, or "" for an absent key.</summary>

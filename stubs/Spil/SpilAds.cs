@@ -31,7 +31,7 @@ namespace SpilGames.Unity
 
         public void RequestAd(string adType)
         {
-            Spil.RunNextStep(() =>
+            EngineLoop.RunNextStep(() =>
             {
                 if (adType == RewardedVideoAd && !RewardedVideoAvailable)
                 {
@@ -54,7 +54,7 @@ namespace SpilGames.Unity
             }
             filledAds.Remove(adType);
             var rewarded = adType == RewardedVideoAd && RewardedVideoWatched;
-            Spil.RunNextStep(() => OnAdFinished?.Invoke(adType, rewarded));
+            EngineLoop.RunNextStep(() => OnAdFinished?.Invoke(adType, rewarded));
         }
 
         public void HideBanner() => BannerVisible = false;

@@ -23,6 +23,7 @@ namespace UnityEngine
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly List<(int frame, Action action)> nextStep = new List<(int, Action)>();
         internal static bool inStep;
         static readonly List<Object> doomed = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -39,6 +40,9 @@ namespace UnityEngine
                 foreach (var b in Running()) if (b.running && !b.started) { b.started = true; Send(b, "Start"); }
                 foreach (var b in Running()) if (b.running && b.started) Send(b, "Update");
                 foreach (var v in Running().OfType<VideoPlayer>()) v.Advance(Time.unscaledDeltaTime);
+                var due = nextStep.FindAll(n => n.frame < Time.frameCount);
+                nextStep.RemoveAll(n => n.frame < Time.frameCount);
+                due.ForEach(n => n.action());
                 Updating?.Invoke();
                 Physics(Time.deltaTime);
                 foreach (var b in Running()) if (b.running && b.started) Send(b, "LateUpdate");
@@ -65,6 +69,7 @@ namespace UnityEngine
             }
             objects.Clear();
             doomed.Clear();
+            nextStep.Clear();
             contacts.Clear();
             Exceptions.Clear();
             SceneManager.ResetState();
@@ -80,6 +85,10 @@ namespace UnityEngine
             AudioListener.volume = 1f;
             Resetting?.Invoke();
         }
+
+        /// <summary>Runs the action in the step after the one that asked (the next step when asked between steps), before
+        /// Updating; the services' stand-ins answer through it. Reset drops it.</summary>
+        public static void RunNextStep(Action action) => nextStep.Add((Time.frameCount, action));
 
         /// <summary>Sends OnApplicationFocus(focus) to every active behaviour.</summary>
         public static void SetApplicationFocus(bool focus)
