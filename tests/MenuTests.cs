@@ -401,7 +401,6 @@ namespace Game.Tests
         public void CarChoiceStepsThroughTheCarsAndShowsWhatEachCosts()
         {
             Install();
-            StandInStore.AddProduct("com.sylenix.zombieroad.car_02", 1.49m);
             Store();
             CarView changed = null;
             Action<CarView> onChanged = view => changed = view;
@@ -440,7 +439,7 @@ namespace Game.Tests
                 Assert.Null(changed);
 
                 // A car the store knows as owned counts as bought.
-                StandInStore.MarkOwned("com.sylenix.zombieroad.car_02");
+                UnityPurchasing.MarkOwned(ContainerManager.Get<IStoreManager>().GetStoreId("02"));
                 for (var i = 0; i < 11; i++) chooser.OnLeftArrowClicked();
                 Assert.True(app.PlayerAccount.ActiveCar.Bought);
                 Assert.True(Part<Button>(chooser, "raceButton").gameObject.activeSelf);
@@ -663,13 +662,13 @@ namespace Game.Tests
             Assert.False(Tracked("iapPurchased"));
             Assert.True(ContainerManager.Contains<AdvertisementManager>());
 
-            StandInStore.MarkOwned(NoAdsButton.PURCHASE_ID);
+            UnityPurchasing.MarkOwned(NoAdsButton.PURCHASE_ID);
             noAds.GetComponent<Button>().onClick.Invoke();
             Step(0.1f);
             Assert.False(noAds.gameObject.activeSelf);
             Assert.False(ContainerManager.Contains<AdvertisementManager>());
             Assert.False(Spil.Instance.BannerVisible);
-            StandInStore.MarkOwned(SubscriptionButton.PURCHASE_ID);
+            UnityPurchasing.MarkOwned(SubscriptionButton.PURCHASE_ID);
             vip.GetComponent<Button>().onClick.Invoke();
             Step(0.1f);
             Assert.False(vip.gameObject.activeSelf);
@@ -683,7 +682,7 @@ namespace Game.Tests
             foreach (var owned in new[] { false, true })
             {
                 NewProcess();
-                if (owned) StandInStore.MarkOwned(NoAdsButton.PURCHASE_ID);
+                if (owned) UnityPurchasing.MarkOwned(NoAdsButton.PURCHASE_ID);
                 PlayerPrefs.SetInt("logout", 1);
                 Launch();
                 var waited = 0;
@@ -889,7 +888,7 @@ namespace Game.Tests
             Assert.NotEqual(-1, PlayerPrefs.GetInt("rateUs"));
             popup.OnRatePopUp();
             button("rateButton").onClick.Invoke();
-            Assert.Equal("https://play.google.com/store/apps/details?id=com.sylenix.zombieroad", UnityEngine.Application.LastOpenedUrl);
+            Assert.Equal("https://play.google.com/store/apps/details?id=" + UnityEngine.Application.identifier, UnityEngine.Application.LastOpenedUrl);
             Assert.False(Window("rateWindow").activeSelf);
             NewProcess();
             Assert.Equal(-1, PlayerPrefs.GetInt("rateUs"));

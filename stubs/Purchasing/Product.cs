@@ -11,7 +11,8 @@ namespace UnityEngine.Purchasing
 
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
-        public bool hasReceipt => StandInStore.IsOwned(definition.id);
+        public bool hasReceipt => UnityPurchasing.IsOwned(definition.id);
+        public string transactionID { get; internal set; }
     }
 
     public sealed class ProductDefinition

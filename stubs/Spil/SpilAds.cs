@@ -1,62 +1,75 @@
 // Stand-in for the Spil SDK (ads service): banner, interstitial and rewarded video; a request fills on the next step, a shown interstitial or rewarded video ends on the next step.
 using System;
-using System.Collections.Generic;
+using SpilGames.Unity.Base.SDK;
 using UnityEngine;
+
+namespace SpilGames.Unity.Base.SDK
+{
+    public enum enumAdType
+    {
+        RewardVideo,
+        Interstitial,
+        Banner
+    }
+
+    public class SpilAdFinishedResponse
+    {
+        /// <summary>"rewardVideo" or "interstitial".</summary>
+        public string type;
+        /// <summary>"close" after a watched ad, "dismiss" when closed early.</summary>
+        public string reason;
+    }
+}
 
 namespace SpilGames.Unity
 {
     public partial class SpilInstance
     {
-        public const string BannerAd = "banner";
-        public const string InterstitialAd = "interstitial";
-        public const string RewardedVideoAd = "rewardVideo";
-
-        private readonly HashSet<string> filledAds = new HashSet<string>();
-
-        /// <summary>Raised with the ad type when a request has filled.</summary>
-        public event Action<string> OnAdAvailable;
-        /// <summary>Raised with the ad type when a request found no ad.</summary>
-        public event Action<string> OnAdNotAvailable;
-        /// <summary>Raised with the ad type and whether the reward was earned when a shown ad closes.</summary>
-        public event Action<string, bool> OnAdFinished;
+        public event Action<enumAdType> OnAdAvailable;
+        public event Action<enumAdType> OnAdNotAvailable;
+        public event Action<SpilAdFinishedResponse> OnAdFinished;
 
         /// <summary>Stand-in only: false makes every rewarded video request answer OnAdNotAvailable.</summary>
         public bool RewardedVideoAvailable { get; set; } = true;
-        /// <summary>Stand-in only: false makes a shown rewarded video close without its reward.</summary>
+        /// <summary>Stand-in only: false makes a shown rewarded video close early, without its reward.</summary>
         public bool RewardedVideoWatched { get; set; } = true;
         /// <summary>Stand-in only: whether a banner is on screen.</summary>
         public bool BannerVisible { get; private set; }
 
-        public bool IsAdAvailable(string adType) => filledAds.Contains(adType);
-
-        public void RequestAd(string adType)
-        {
+        public void RequestRewardVideo(string location = null, string rewardType = null) =>
             EngineLoop.RunNextStep(() =>
             {
-                if (adType == RewardedVideoAd && !RewardedVideoAvailable)
+                if (RewardedVideoAvailable)
                 {
-                    OnAdNotAvailable?.Invoke(adType);
-                    return;
+                    OnAdAvailable?.Invoke(enumAdType.RewardVideo);
                 }
-                filledAds.Add(adType);
-                OnAdAvailable?.Invoke(adType);
+                else
+                {
+                    OnAdNotAvailable?.Invoke(enumAdType.RewardVideo);
+                }
             });
-        }
 
-        /// <summary>A banner shows at once and stays; an interstitial or rewarded video plays and closes on the next step.</summary>
-        public void PlayAd(string adType)
+        public void PlayVideo(string location = null, string rewardType = null) =>
+            Finish("rewardVideo", RewardedVideoWatched ? "close" : "dismiss");
+
+        public void RequestInterstitial() => EngineLoop.RunNextStep(() => OnAdAvailable?.Invoke(enumAdType.Interstitial));
+
+        public void ShowInterstitial() => Finish("interstitial", "close");
+
+        public void RequestBannerAd() => EngineLoop.RunNextStep(() => OnAdAvailable?.Invoke(enumAdType.Banner));
+
+        public void ShowBannerAd()
         {
-            Debug.Log("Spil: showing " + adType);
-            if (adType == BannerAd)
-            {
-                BannerVisible = true;
-                return;
-            }
-            filledAds.Remove(adType);
-            var rewarded = adType == RewardedVideoAd && RewardedVideoWatched;
-            EngineLoop.RunNextStep(() => OnAdFinished?.Invoke(adType, rewarded));
+            Debug.Log("Spil: showing banner");
+            BannerVisible = true;
         }
 
-        public void HideBanner() => BannerVisible = false;
+        public void HideBannerAd() => BannerVisible = false;
+
+        private void Finish(string type, string reason)
+        {
+            Debug.Log("Spil: showing " + type);
+            EngineLoop.RunNextStep(() => OnAdFinished?.Invoke(new SpilAdFinishedResponse { type = type, reason = reason }));
+        }
     }
 }

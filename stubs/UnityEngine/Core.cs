@@ -75,6 +75,8 @@ namespace UnityEngine
         }
 
         public static string productName { get; set; } = "Zombies";
+        /// <summary>Unity's default bundle identifier for the product.</summary>
+        public static string identifier => "com.DefaultCompany." + productName;
         public static string version { get; set; } = "1.0";
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;

@@ -1,5 +1,6 @@
 using System;
 using SpilGames.Unity;
+using SpilGames.Unity.Base.SDK;
 
 namespace Common.Advertisement
 {
@@ -8,14 +9,15 @@ namespace Common.Advertisement
     /// </summary>
     public sealed class AdvertisementBase
     {
-        private readonly string adType;
+        private readonly enumAdType adType;
+        private bool isLoaded;
         private bool showOnLoad;
 
         public Action OnAdLoaded;
         public Action OnAdFailedToLoad;
         public Action OnAdClosed;
 
-        public AdvertisementBase(string adType)
+        public AdvertisementBase(enumAdType adType)
         {
             this.adType = adType;
         }
@@ -25,7 +27,14 @@ namespace Common.Advertisement
             StopListening();
             Spil.Instance.OnAdAvailable += OnAvailable;
             Spil.Instance.OnAdNotAvailable += OnNotAvailable;
-            Spil.Instance.RequestAd(adType);
+            if (adType == enumAdType.Banner)
+            {
+                Spil.Instance.RequestBannerAd();
+            }
+            else
+            {
+                Spil.Instance.RequestInterstitial();
+            }
         }
 
         /// <summary>
@@ -33,19 +42,24 @@ namespace Common.Advertisement
         /// </summary>
         public void Show()
         {
-            if (!Spil.Instance.IsAdAvailable(adType))
+            if (!isLoaded)
             {
                 showOnLoad = true;
                 RequestAd();
                 return;
             }
 
-            if (adType != SpilInstance.BannerAd)
+            if (adType == enumAdType.Banner)
             {
-                Spil.Instance.OnAdFinished -= OnFinished;
-                Spil.Instance.OnAdFinished += OnFinished;
+                Spil.Instance.ShowBannerAd();
+                return;
             }
-            Spil.Instance.PlayAd(adType);
+
+            // An interstitial plays once per load.
+            isLoaded = false;
+            Spil.Instance.OnAdFinished -= OnFinished;
+            Spil.Instance.OnAdFinished += OnFinished;
+            Spil.Instance.ShowInterstitial();
         }
 
         /// <summary>
@@ -55,9 +69,9 @@ namespace Common.Advertisement
         {
             showOnLoad = false;
             StopListening();
-            if (adType == SpilInstance.BannerAd)
+            if (adType == enumAdType.Banner)
             {
-                Spil.Instance.HideBanner();
+                Spil.Instance.HideBannerAd();
             }
         }
 
@@ -67,10 +81,14 @@ namespace Common.Advertisement
             Spil.Instance.OnAdNotAvailable -= OnNotAvailable;
         }
 
-        private void OnAvailable(string type)
+        private void OnAvailable(enumAdType type)
         {
-            if (type != adType) return;
+            if (type != adType)
+            {
+                return;
+            }
 
+            isLoaded = true;
             StopListening();
             OnAdLoaded?.Invoke();
             if (showOnLoad)
@@ -80,18 +98,24 @@ namespace Common.Advertisement
             }
         }
 
-        private void OnNotAvailable(string type)
+        private void OnNotAvailable(enumAdType type)
         {
-            if (type != adType) return;
+            if (type != adType)
+            {
+                return;
+            }
 
             StopListening();
             showOnLoad = false;
             OnAdFailedToLoad?.Invoke();
         }
 
-        private void OnFinished(string type, bool rewarded)
+        private void OnFinished(SpilAdFinishedResponse response)
         {
-            if (type != adType) return;
+            if (response.type != "interstitial")
+            {
+                return;
+            }
 
             Spil.Instance.OnAdFinished -= OnFinished;
             OnAdClosed?.Invoke();

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Container;
-using SpilGames.Unity;
+using SpilGames.Unity.Base.SDK;
 using UnityEngine;
 using Zombies.Application;
 
@@ -51,7 +51,7 @@ namespace Common.Advertisement
 
             if (!advertisements.TryGetValue(place, out var advertisement))
             {
-                advertisement = new AdvertisementBase(place == AdvertisementPlaces.DefaultBanner ? SpilInstance.BannerAd : SpilInstance.InterstitialAd);
+                advertisement = new AdvertisementBase(place == AdvertisementPlaces.DefaultBanner ? enumAdType.Banner : enumAdType.Interstitial);
                 advertisements.Add(place, advertisement);
             }
             return advertisement;

@@ -1,5 +1,6 @@
 using System;
 using SpilGames.Unity;
+using SpilGames.Unity.Base.SDK;
 
 namespace Common.Advertisement
 {
@@ -17,7 +18,10 @@ namespace Common.Advertisement
         /// </summary>
         public static Action OnClose;
 
-        public static bool IsReady => Spil.Instance.IsAdAvailable(SpilInstance.RewardedVideoAd);
+        /// <summary>
+        /// True from the video's load until it is shown.
+        /// </summary>
+        public static bool IsReady { get; private set; }
 
         public static void Reset()
         {
@@ -30,13 +34,14 @@ namespace Common.Advertisement
         public static void RequestVideo()
         {
             Listen();
-            Spil.Instance.RequestAd(SpilInstance.RewardedVideoAd);
+            Spil.Instance.RequestRewardVideo();
         }
 
         public static void Show()
         {
             Listen();
-            Spil.Instance.PlayAd(SpilInstance.RewardedVideoAd);
+            IsReady = false;
+            Spil.Instance.PlayVideo();
         }
 
         // Spil.Instance may be a new one, so listeners are set again on every call, once each.
@@ -50,21 +55,32 @@ namespace Common.Advertisement
             Spil.Instance.OnAdFinished += OnFinished;
         }
 
-        private static void OnAvailable(string adType)
+        private static void OnAvailable(enumAdType adType)
         {
-            if (adType == SpilInstance.RewardedVideoAd) OnLoaded?.Invoke();
+            if (adType == enumAdType.RewardVideo)
+            {
+                IsReady = true;
+                OnLoaded?.Invoke();
+            }
         }
 
-        private static void OnNotAvailable(string adType)
+        private static void OnNotAvailable(enumAdType adType)
         {
-            if (adType == SpilInstance.RewardedVideoAd) OnFailed?.Invoke();
+            if (adType == enumAdType.RewardVideo)
+            {
+                IsReady = false;
+                OnFailed?.Invoke();
+            }
         }
 
-        private static void OnFinished(string adType, bool rewarded)
+        private static void OnFinished(SpilAdFinishedResponse response)
         {
-            if (adType != SpilInstance.RewardedVideoAd) return;
+            if (response.type != "rewardVideo")
+            {
+                return;
+            }
 
-            if (rewarded)
+            if (response.reason == "close")
             {
                 OnRewarded?.Invoke();
             }

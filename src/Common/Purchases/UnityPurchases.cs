@@ -2,6 +2,7 @@ using System;
 using Analytic;
 using Container;
 using Data.Records;
+using UnityEngine;
 using UnityEngine.Purchasing;
 using ValviLix.UnityDatabase;
 using Zombies.Application;
@@ -13,9 +14,13 @@ namespace Common.Purchases
     /// Store of the no-ads and VIP products and one product per car, over Unity IAP; soft currency
     /// purchases are paid from the player's account.
     /// </summary>
-    public sealed class UnityPurchases : IStoreManager
+    public sealed class UnityPurchases : IStoreManager, IStoreListener
     {
-        private const string CAR_STORE_ID_PREFIX = "com.sylenix.zombieroad.car_";
+        private const string CAR_STORE_ID_PREFIX = "car_";
+
+        private IStoreController storeController;
+        private Action<string, string> onPurchased;
+        private Action<string> onError;
 
         public event Action Initialized = delegate { };
 
@@ -28,34 +33,28 @@ namespace Common.Purchases
         /// </summary>
         public void Init()
         {
-            StandInStore.AddProduct(NoAdsButton.PURCHASE_ID);
-            StandInStore.AddProduct(SubscriptionButton.PURCHASE_ID);
+            var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+            builder.AddProduct(NoAdsButton.PURCHASE_ID, ProductType.NonConsumable);
+            builder.AddProduct(SubscriptionButton.PURCHASE_ID, ProductType.Subscription);
 
             foreach (var car in Database.RuntimeInstance.GetTable<CarRecord>().Records)
             {
-                StandInStore.AddProduct(GetStoreId(car.CarModel.CarId), (decimal)car.CarModel.RMPrice);
+                builder.AddProduct(GetStoreId(car.CarModel.CarId), ProductType.NonConsumable);
             }
 
-            StandInStore.Initialize(() =>
-            {
-                IsInitialized = true;
-                Initialized();
-            });
+            UnityPurchasing.Initialize(this, builder);
         }
 
         public bool CheckPurchased(string productId)
         {
-            return StandInStore.GetProduct(productId).hasReceipt;
+            return storeController.products.WithID(productId).hasReceipt;
         }
 
         public void TryUnlock(string itemId, Action<string, string> onPurchased, Action<string> onError = null)
         {
-            StandInStore.Purchase(itemId, (product, transactionId) =>
-            {
-                AnalyticsSender.LogPurchaseEvent(product.definition.id, transactionId);
-                onPurchased(product.definition.id, transactionId);
-            },
-            reason => onError?.Invoke(reason));
+            this.onPurchased = onPurchased;
+            this.onError = onError;
+            storeController.InitiatePurchase(itemId);
         }
 
         public void TryUnlock(string itemId, float price, Action<string, string> onPurchased, Action<string> onError)
@@ -73,12 +72,41 @@ namespace Common.Purchases
             onPurchased(itemId, string.Empty);
         }
 
-        public Product GetProduct(string itemId) => IsInitialized ? StandInStore.GetProduct(GetStoreId(itemId)) : null;
+        public Product GetProduct(string itemId) => IsInitialized ? storeController.products.WithID(GetStoreId(itemId)) : null;
 
         public string GetStoreId(string itemId) => CAR_STORE_ID_PREFIX + itemId;
 
         public void Dispose()
         {
         }
+
+        #region IStoreListener implementation
+
+        public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
+        {
+            storeController = controller;
+            IsInitialized = true;
+            Initialized();
+        }
+
+        public void OnInitializeFailed(InitializationFailureReason error)
+        {
+            Debug.Log("Store initialization failed: " + error);
+        }
+
+        public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
+        {
+            var product = e.purchasedProduct;
+            AnalyticsSender.LogPurchaseEvent(product.definition.id, product.transactionID);
+            onPurchased?.Invoke(product.definition.id, product.transactionID);
+            return PurchaseProcessingResult.Complete;
+        }
+
+        public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)
+        {
+            onError?.Invoke(reason.ToString());
+        }
+
+        #endregion
     }
 }

@@ -19,7 +19,7 @@ namespace Zombies.UI
         [SerializeField]
         private Button rateNeverButton = null;
         [SerializeField]
-        private string storeUrl = "https://play.google.com/store/apps/details?id=com.sylenix.zombieroad";
+        private string storeUrl = "https://play.google.com/store/apps/details?id=";
 
         [SerializeField]
         private GameObject dialogWindow = null;
@@ -72,7 +72,7 @@ namespace Zombies.UI
 
         private void OnRateButtonClicked()
         {
-            UnityEngine.Application.OpenURL(storeUrl);
+            UnityEngine.Application.OpenURL(storeUrl + UnityEngine.Application.identifier);
             CloseRatePopUp();
         }
 
