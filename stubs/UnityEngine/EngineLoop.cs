@@ -19,7 +19,7 @@ namespace UnityEngine
         /// <summary>Raised by Reset so plug-in stand-ins drop their state; handlers stay registered.</summary>
         public static event Action Resetting;
 
-        /// <summary>Exceptions thrown by messages (Awake, Update, OnTriggerEnter...): logged like Unity, and kept here.</summary>
+        /// <summary>Exceptions thrown by messages (Awake, Update, OnTriggerEnter...) and service answers: logged like Unity, and kept here.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -42,7 +42,7 @@ namespace UnityEngine
                 foreach (var v in Running().OfType<VideoPlayer>()) v.Advance(Time.unscaledDeltaTime);
                 var due = nextStep.FindAll(n => n.frame < Time.frameCount);
                 nextStep.RemoveAll(n => n.frame < Time.frameCount);
-                due.ForEach(n => n.action());
+                due.ForEach(n => Run(n.action));
                 Updating?.Invoke();
                 Physics(Time.deltaTime);
                 foreach (var b in Running()) if (b.running && b.started) Send(b, "LateUpdate");
@@ -116,14 +116,20 @@ namespace UnityEngine
                 methods[(t, message)] = m;
             }
             if (m == null) return;
+            Run(() => m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null));
+        }
+
+        static void Run(Action action)
+        {
             try
             {
-                m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null);
+                action();
             }
-            catch (TargetInvocationException e)
+            catch (Exception e)
             {
-                Exceptions.Add(e.InnerException);
-                Debug.LogException(e.InnerException);
+                var thrown = e is TargetInvocationException t ? t.InnerException : e;
+                Exceptions.Add(thrown);
+                Debug.LogException(thrown);
             }
         }
 
