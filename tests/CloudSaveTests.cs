@@ -86,7 +86,7 @@ namespace Game.Tests
         public void SignInAtStartRestoresTheCloudSave()
         {
             Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", "player-7");
-            var cloudAccount = new RemotePlayerAccount("player-7", "", "120000" + "100000" + "000000", 300, 5) { Day = 4 };
+            var cloudAccount = new RemotePlayerAccount("player-7", "", "120000" + "100000" + new string('0', 66), 300, 5) { Day = 4 };
             cloudAccount.IncreaseTutorialStep(TutorialSteps.Input);
             Cloud.Values["player-7"] = JsonSerializer.Serialize(cloudAccount);
 
@@ -102,7 +102,7 @@ namespace Game.Tests
             Assert.True(cars[1].Bought);
             Assert.False(cars[2].Bought);
             Assert.Equal(0, PlayerPrefs.GetInt("logout"));
-            Assert.Equal(5, ContainerManager.Get<DailyBonusManager>().LoadDailyBonuses().Bonuses.Count(b => b.Rewarded));
+            Assert.Equal(4, ContainerManager.Get<DailyBonusManager>().LoadDailyBonuses().Bonuses.Count(b => b.Rewarded));
         }
 
         [Fact]
@@ -142,7 +142,7 @@ namespace Game.Tests
             manager.UpdatePlayerAccount("null");
             StepUntil(() => Cloud.Values.ContainsKey(id));
 
-            var remote = new RemotePlayerAccount("cloud-id", "", "000000" + "100000" + "000000", 20, 3) { Day = 3 };
+            var remote = new RemotePlayerAccount("cloud-id", "", "000000" + "100000" + new string('0', 66), 20, 3) { Day = 3 };
             remote.IncreaseTutorialStep(TutorialSteps.Input);
             manager.UpdatePlayerAccount(JsonSerializer.Serialize(remote));
 
@@ -152,7 +152,7 @@ namespace Game.Tests
             Assert.Equal(5, local.Day);
             Assert.True(local.IsTutorialStepCompleted(TutorialSteps.Input));
             Assert.True(local.IsTutorialStepCompleted(TutorialSteps.Upgrade));
-            Assert.Equal(new[] { false, true, false }, manager.PlayerAccount.Cars.Select(c => c.Bought));
+            Assert.Equal(new[] { "02" }, manager.PlayerAccount.Cars.Where(c => c.Bought).Select(c => c.CarId));
             Assert.Equal(JsonSerializer.Serialize(local), PlayerPrefs.GetString(ApplicationManager.PLAYER_REMOTE_ACCOUNT_KEY));
         }
 

@@ -55,14 +55,14 @@ namespace Game.Tests
         public void TablesDatabaseFindsTablesAndRecords()
         {
             var database = Database.RuntimeInstance;
-            Assert.Equal(new[] { "01", "02", "03" }, database.GetTable<CarRecord>().Records.Select(r => r.CarModel.CarId));
+            Assert.Equal(new[] { "01", "02", "03", "04" }, database.GetTable<CarRecord>().Records.Select(r => r.CarModel.CarId).Take(4));
             Assert.Equal(500f, database.GetRecord<CarRecord>(2).CarModel.Price);
-            Assert.Null(database.GetRecord<CarRecord>(9));
+            Assert.Null(database.GetRecord<CarRecord>(14));
             Assert.Null(database.GetTable<TableRecord>());
             var cars = database.GetTableDirectly<CarsTable>();
             Assert.Equal(3, cars.NextRecord(2).Id);
-            Assert.Null(cars.NextRecord(3));
-            Assert.Null(cars.NextRecord(9));
+            Assert.Null(cars.NextRecord(13));
+            Assert.Null(cars.NextRecord(14));
 
             IRuntimeDatabase empty = new RuntimeDatabase(null);
             Assert.Null(empty.GetTable<CarRecord>());
@@ -142,12 +142,12 @@ namespace Game.Tests
             var app = new ApplicationManager();
             ContainerManager.Add(app);
             app.PlayerAccount.Cars.ElementAt(1).Abilities[2].CurrentGradeLevel = 3;
-            Assert.Equal("100000" + "000300" + "000000", app.PlayerAccount.ToRemoteFormat());
-            app.UpdatePlayerAccount("{\"CarsData\":\"123000110000000002\"}");
+            Assert.Equal("100000" + "000300" + new string('0', 66), app.PlayerAccount.ToRemoteFormat());
+            app.UpdatePlayerAccount("{\"CarsData\":\"123000110000000002" + new string('0', 60) + "\"}");
             Restart();
             app = new ApplicationManager();
             ContainerManager.Add(app);
-            Assert.Equal("123000110000000002", app.PlayerAccount.ToRemoteFormat());
+            Assert.Equal("123000110000000002" + new string('0', 60), app.PlayerAccount.ToRemoteFormat());
 
             // The road texture follows the level and wraps past the last texture by swapping in another first one.
             var textures = new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };

@@ -154,7 +154,7 @@ namespace Game.Tests
             {
                 ["Cars_01"] = "", ["Zombies_Walker"] = "", ["Obstacles_Barrel"] = "", ["Weapons_Rockets"] = "",
                 ["Levels_Level1"] = "", ["Global_Settings"] = "", ["Daily_Bonus"] = "", ["GlobalLevelSettings"] = "",
-                ["NotificationsSettings"] = "", ["Cars_09"] = "{\"CarId\":\"09\"}", ["Zombies_Ghost"] = "{\"ZombieName\":\"Ghost\"}"
+                ["NotificationsSettings"] = "", ["Cars_014"] = "{\"CarId\":\"014\"}", ["Zombies_Ghost"] = "{\"ZombieName\":\"Ghost\"}"
             });
             var tables = Tables();
 

@@ -83,8 +83,8 @@ namespace Common.DailyBonus
         }
 
         /// <summary>
-        /// Marks every bonus up to and including targetId as rewarded, then recomputes the current
-        /// id from the stored time.
+        /// Marks the first targetId bonuses (a count of bonuses taken) as rewarded, then recomputes
+        /// the current id from the stored time.
         /// </summary>
         public void SkipDays(int targetId)
         {
@@ -93,7 +93,7 @@ namespace Common.DailyBonus
             if (targetId <= 0)
                 return;
 
-            dailyBonuses.Bonuses.Take(targetId + 1).ToList().ForEach(b => b.Rewarded = true);
+            dailyBonuses.Bonuses.Take(targetId).ToList().ForEach(b => b.Rewarded = true);
             SaveDailyBonusProgress();
             Init();
         }
