@@ -41,7 +41,10 @@ namespace Common.Advertisement
         /// </summary>
         public AdvertisementBase GetAdvertisement(AdvertisementPlaces place)
         {
-            if (!IsAvailable) return null;
+            if (!IsAvailable)
+            {
+                return null;
+            }
 
             if (place == AdvertisementPlaces.Every3rdDeath &&
                 Time.realtimeSinceStartup - lastInterstitialTime < ContainerManager.Get<ApplicationManager>().GlobalSettings.InterstitialsTimer)

@@ -23,7 +23,10 @@ namespace Common.Effects
         public void PlayAtPosition(string effectId, Vector3 position)
         {
             var effect = effects.Find(e => e.Id == effectId);
-            if (effect == null) return;
+            if (effect == null)
+            {
+                return;
+            }
 
             Instantiate(effect.Prefab).transform.position = position;
         }

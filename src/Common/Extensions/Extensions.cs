@@ -13,7 +13,10 @@ namespace Common.Extensions
         public static T Random<T>(this IEnumerable<T> source)
         {
             var items = source.ToList();
-            if (items.Count == 0) return default(T);
+            if (items.Count == 0)
+            {
+                return default(T);
+            }
 
             var index = Mathf.FloorToInt(UnityEngine.Random.Range(0f, items.Count));
             return items[Mathf.Min(index, items.Count - 1)];
@@ -28,7 +31,10 @@ namespace Common.Extensions
             var index = 0;
             foreach (var element in source)
             {
-                if (comparer.Equals(element, item)) return index;
+                if (comparer.Equals(element, item))
+                {
+                    return index;
+                }
                 index++;
             }
 
@@ -41,7 +47,10 @@ namespace Common.Extensions
         /// </summary>
         public static void Check(this Object target, string name, bool condition, LogType logType)
         {
-            if (condition) return;
+            if (condition)
+            {
+                return;
+            }
 
             var message = string.Format("{0}: {1} is not set", target.name, name);
             if (logType == LogType.Error)

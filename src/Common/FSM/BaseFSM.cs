@@ -39,14 +39,23 @@ namespace Common.FSM
             Debug.Log(string.Format("FSM: {0} -> {1}", previousState, state));
 
             TListener listener;
-            if (listeners.TryGetValue(previousState, out listener)) listener.OnExitState();
-            if (listeners.TryGetValue(state, out listener)) listener.OnEnterState();
+            if (listeners.TryGetValue(previousState, out listener))
+            {
+                listener.OnExitState();
+            }
+            if (listeners.TryGetValue(state, out listener))
+            {
+                listener.OnEnterState();
+            }
         }
 
         public void Dispose()
         {
             TListener listener;
-            if (listeners.TryGetValue(currentState, out listener)) listener.OnExitState();
+            if (listeners.TryGetValue(currentState, out listener))
+            {
+                listener.OnExitState();
+            }
 
             listeners.Clear();
         }

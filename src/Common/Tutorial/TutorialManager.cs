@@ -25,7 +25,10 @@ namespace Common.Tutorial
                 applicationManager.SavePlayerAccount();
             }
 
-            if (onComplete != null) onComplete();
+            if (onComplete != null)
+            {
+                onComplete();
+            }
 
             return isNew;
         }
