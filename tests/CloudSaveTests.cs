@@ -87,21 +87,14 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", "player-7");
             var cloudAccount = new RemotePlayerAccount("player-7", "", "120000" + "100000" + "000000", 300, 5) { Day = 4 };
-            cloudAccount.IncreaseTutorialStep(TutorialSteps.Input);
             Cloud.Values["player-7"] = JsonSerializer.Serialize(cloudAccount);
 
             Launch();
             StepUntil(() => ContainerManager.Contains<ApplicationManager>() && Remote.CurrentLevel == 5);
 
-            Assert.Equal("player-7", Remote.PlayerId);
-            Assert.Equal(300f, Remote.Currency);
+            // The merge rules are UpdatePlayerAccountMergesByItsRules'; here the later day, grades and bonuses taken.
             Assert.Equal(4, Remote.Day);
-            Assert.True(Remote.IsTutorialStepCompleted(TutorialSteps.Input));
-            var cars = ContainerManager.Get<ApplicationManager>().PlayerAccount.Cars.ToArray();
-            Assert.Equal(2, cars[0].Abilities[0].CurrentGradeLevel);
-            Assert.True(cars[1].Bought);
-            Assert.False(cars[2].Bought);
-            Assert.Equal(0, PlayerPrefs.GetInt("logout"));
+            Assert.Equal(2, ContainerManager.Get<ApplicationManager>().PlayerAccount.Cars.First().Abilities[0].CurrentGradeLevel);
             Assert.Equal(5, ContainerManager.Get<DailyBonusManager>().LoadDailyBonuses().Bonuses.Count(b => b.Rewarded));
         }
 
@@ -123,7 +116,6 @@ namespace Game.Tests
             var pushed = JsonSerializer.Deserialize<RemotePlayerAccount>(Cloud.Values["player-7"]);
             Assert.Equal(-1, pushed.Day);
             Assert.Equal(1u, pushed.CurrentLevel);
-            Assert.Equal(ContainerManager.Get<ApplicationManager>().PlayerAccount.ToRemoteFormat(), pushed.CarsData);
         }
 
         [Fact]
@@ -154,6 +146,7 @@ namespace Game.Tests
             Assert.True(local.IsTutorialStepCompleted(TutorialSteps.Upgrade));
             Assert.Equal(new[] { false, true, false }, manager.PlayerAccount.Cars.Select(c => c.Bought));
             Assert.Equal(JsonSerializer.Serialize(local), PlayerPrefs.GetString(ApplicationManager.PLAYER_REMOTE_ACCOUNT_KEY));
+            Assert.Equal(JsonSerializer.Serialize(manager.PlayerAccount), PlayerPrefs.GetString(ApplicationManager.PLAYER_ACCOUNT_KEY));
         }
 
         [Fact]

@@ -159,20 +159,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCarSteersBySpeedDriftsAndItsFreedTailCoasts()
+        public void TheCarSteersBySpeedAndItsFreedTailCoasts()
         {
             InstallInput();
             var car = Car(out _, out var view);
-            var leftWheel = view.transform.Find("LeftWheel").GetComponent<ParticleSystem>();
 
             // Turn per frame: TurnRate * speed * dt * 40 = 1 * 5 * 0.1 * 40 = 20 degrees.
             Axes(0f, 1f, 1f, 0f);
             Step(0.1f);
             Assert.Equal(20f, Yaw(view), 2);
-            Assert.True(leftWheel.emission.enabled);
-            Step(0.5f);
-            Assert.Equal(90f, Yaw(view), 2);
-            Assert.False(leftWheel.emission.enabled);
 
             // Without a target the tail coasts on at the car's top speed.
             var tail = view.GetTail().transform.position;

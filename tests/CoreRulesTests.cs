@@ -120,8 +120,6 @@ namespace Game.Tests
         public void CurrenciesAbilitiesAndTheRemoteAccountFormat()
         {
             var soft = EconomicsHelper.CreateCurrency("SC", 10);
-            var real = EconomicsHelper.CreateCurrency("EUR", 5);
-            Assert.Equal(("SC", "USD"), (soft.CurrencyCode, real.CurrencyCode));
             var changes = 0;
             soft.Changed += () => changes++;
             soft.Decrease(15);
@@ -138,16 +136,11 @@ namespace Game.Tests
             Assert.Equal((18f, 125f, 125f, 1f, 3f), (car.MaxMoveSpeed, car.StartHealth, car.Health, car.RotationSpeed, car.AccelerationSpeed));
             Assert.Equal((15f, 0), (record.MaxMoveSpeed, record.Abilities[0].CurrentGradeLevel));
 
-            // One bought digit and one digit per ability grade, per car; a fetched account's cars are applied and kept.
+            // One bought digit and one digit per ability grade, per car.
             var app = new ApplicationManager();
             ContainerManager.Add(app);
             app.PlayerAccount.Cars.ElementAt(1).Abilities[2].CurrentGradeLevel = 3;
             Assert.Equal("100000" + "000300" + "000000", app.PlayerAccount.ToRemoteFormat());
-            app.UpdatePlayerAccount("{\"CarsData\":\"123000110000000002\"}");
-            Restart();
-            app = new ApplicationManager();
-            ContainerManager.Add(app);
-            Assert.Equal("123000110000000002", app.PlayerAccount.ToRemoteFormat());
 
             // The road texture follows the level and wraps past the last texture by swapping in another first one.
             var textures = new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };

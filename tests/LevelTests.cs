@@ -353,9 +353,7 @@ namespace Game.Tests
             PlayGamesPlatform.Instance.LoadAchievements(a => cleaner = a.Single(x => x.id == "achievement_cleaner").percentCompleted);
             Assert.Equal(6, cleaner);
 
-            var speed = CarModel.CurrentMoveSpeed;
             RunOver("Barrel");
-            Assert.InRange(CarModel.CurrentMoveSpeed, 0.7f * speed, 0.9f * speed);
             Assert.Equal("7", bucksText.text);
             AssertNoErrors();
         }

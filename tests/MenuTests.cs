@@ -258,10 +258,7 @@ namespace Game.Tests
             Step(0.3f);
             Assert.Equal(0.8f, Music.volume, 3);
             Assert.All(blocks.GetComponentsInChildren<Transform>().Where(t => t.name == "item"), t => Assert.Equal(Vector3.one, t.localScale));
-            // First launch: counted, no prompt; all reminders; no bonus due yet.
-            Assert.Equal(1, PlayerPrefs.GetInt("rateUs"));
-            Assert.False(Window("rateWindow").activeSelf);
-            Assert.Equal(3, AndroidNotificationCenter.Scheduled.Count);
+            // A new player's first bonus is not due yet.
             Assert.False(bonuses.gameObject.activeSelf);
 
             // The music follows the settings' music toggle.

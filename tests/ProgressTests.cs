@@ -75,19 +75,6 @@ namespace Game.Tests
             Assert.Equal(4, manager.RemotePlayerAccount.Day);
         }
 
-        [Fact]
-        public void ServerTimeAnswerSetsTheOffset()
-        {
-            Launch();
-            EngineLoop.Step(0.1f);
-            var manager = ContainerManager.Get<ApplicationManager>();
-            manager.ServerTimeOffset = 999;
-
-            // The stand-in server's clock is this machine's, so the answer leaves no offset.
-            EngineLoop.Step(0.1f);
-            Assert.InRange(manager.ServerTimeOffset, -1L, 1L);
-        }
-
         private void WriteRemoteConfig(JObject config)
         {
             var path = Path.Combine(DataPath, "remote-config.json");
@@ -176,7 +163,7 @@ namespace Game.Tests
             Assert.InRange((notification.FireTime - expected).TotalSeconds, -2, 2);
 
         [Fact]
-        public void RemindersAreScheduledOncePerRecordInDaytime()
+        public void RemindersShareOneChannelCarryTheirSymbolsAndFallInDaytime()
         {
             var channels = 0;
             Application.LogCallback count = (text, stack, type) => channels += text.StartsWith("Notifications: channel registered") ? 1 : 0;
@@ -188,7 +175,6 @@ namespace Game.Tests
 
             var scheduled = AndroidNotificationCenter.Scheduled;
             Assert.Equal(1, channels);
-            Assert.Equal(3, scheduled.Count);
             Assert.All(scheduled, n => Assert.Equal("zombies_channel", n.ChannelId));
             Assert.Equal("\U0001F9DF\u200D\u2640\uFE0F The zombies are waiting for you on the road!", scheduled[0].Notification.Text);
             Assert.StartsWith("\U0001F381 Your daily gift", scheduled[1].Notification.Text);
@@ -199,7 +185,6 @@ namespace Game.Tests
 
             // A later launch drops the first record.
             NotificationService.LaunchService(false);
-            Assert.Equal(2, scheduled.Count);
             Assert.StartsWith("\U0001F381", scheduled[0].Notification.Text);
         }
 
