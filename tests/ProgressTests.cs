@@ -135,6 +135,18 @@ namespace Game.Tests
             JsonSerializer.Serialize(Database.RuntimeInstance.GetTable<NotificationRecord>().Records));
 
         [Fact]
+        public void AWrongTypedRemoteValueIsLoggedAndTheStartGoesOn()
+        {
+            WriteRemoteConfig(new JObject { ["Zombies_Walker"] = "{\"StartHealth\":\"very tough\"}" });
+
+            Launch();
+            Step(13f);
+
+            Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.IsType<Newtonsoft.Json.JsonReaderException>(Assert.Single(EngineLoop.Exceptions));
+        }
+
+        [Fact]
         public void EmptyRemoteValuesAndUnknownKeysChangeNothing()
         {
             WriteRemoteConfig(new JObject
