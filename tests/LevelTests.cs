@@ -39,6 +39,7 @@ namespace Game.Tests
         private AudioSource ambient, music;
         private Text healthText, killsText, bucksText, wordText, totalText;
         private RectTransform cachedMarker;
+        private Image fuel;
         private GameObject revivePanel;
         private ReviveView reviveView;
         private LevelFinishView finishView;
@@ -108,7 +109,7 @@ namespace Game.Tests
             View<HealthView>("healthText", healthText = NewText());
             View<DeathCounterView>("deathAmount", killsText = NewText());
             View<CurrencyView>("currencyAmount", bucksText = NewText());
-            View<GasTankView>("fuelLevelImage", NewImage(), "lowLevelIndicator", NewImage());
+            View<GasTankView>("fuelLevelImage", fuel = NewImage(), "lowLevelIndicator", NewImage());
             View<CheerfulWordsView>("wordText", wordText = NewText(), "contentSizeFitter", new GameObject().AddComponent<ContentSizeFitter>(), "moveDuration", 1f, "showDelay", 1f);
             var progressBar = NewImage();
             progressBar.rectTransform.sizeDelta = new Vector2(400f, 20f);
@@ -204,7 +205,7 @@ namespace Game.Tests
             LoadLevel(4);
 
             // The rules CSV maps level 4 to record 2.
-            Assert.Same(Records[1].LevelParameters, settings.LevelParameters);
+            Assert.Same(Records[1].LevelParameters.LevelSegments, settings.LevelParameters.LevelSegments);
             Assert.Equal(4u, settings.LevelIndex);
             Assert.Same(Car, settings.CameraRig.transform.parent);
             Assert.True(ContainerManager.Contains<LevelManager>());
@@ -244,7 +245,7 @@ namespace Game.Tests
                 StartUp();
                 if (!reusable) foreach (var r in Records) r.LevelParameters.Reusable = false;
                 LoadLevel(7);
-                Assert.Same(Records[2].LevelParameters, settings.LevelParameters);
+                Assert.Same(Records[2].LevelParameters.LevelSegments, settings.LevelParameters.LevelSegments);
             }
         }
 
@@ -543,6 +544,54 @@ namespace Game.Tests
             App.ApplicationSettings.IsMusicOn = true;
             Step(0.1f);
             Assert.Equal(0.8f, music.volume);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void ReplayingScalesTheRecordsDistanceAndRewardOnce()
+        {
+            App.UpdateGlobalLevelSettings("{\"LevelDistance\":0.08,\"LevelReward\":2}");
+            LoadLevel(4);
+            Reload(4);
+            Assert.Equal(12f, settings.ProgressView.Target.LevelDistance, 3);
+            Assert.Equal(300f, settings.LevelParameters.LevelReward, 3);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheSpecialMoveHoldsTheTopSpeedUntilItCompletes()
+        {
+            Records[1].LevelParameters.ZombiesForSpecialAbility = 1;
+            LoadLevel(2);
+            RunOver();
+            Step(0.2f);
+            Assert.Equal(CarModel.MaxMoveSpeed, CarModel.CurrentMoveSpeed);
+            RunOver("Barrel");
+            Assert.Equal(Vector3.zero, settings.GUIRoot.localScale);
+            Assert.Equal(CarModel.MaxMoveSpeed, CarModel.CurrentMoveSpeed);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheFuelGaugeDrainsFromTheLevelsCapacity()
+        {
+            Records[0].LevelParameters.LevelFuelCapacity = 20f;
+            LoadLevel();
+            Step(10f);
+            Assert.Equal(0.5f, fuel.fillAmount, 2);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void AmbientSoundsFollowTheSoundsSetting()
+        {
+            LoadLevel();
+            App.ApplicationSettings.IsSoundsOn = false;
+            Step(0.1f);
+            Assert.Equal(0f, ambient.volume);
+            App.ApplicationSettings.IsSoundsOn = true;
+            Step(0.1f);
+            Assert.Equal(0.5f, ambient.volume);
             AssertNoErrors();
         }
     }

@@ -249,11 +249,9 @@ namespace Game.Tests
             var loading = ContainerManager.Get<SceneLoadingView>();
             BuildMenu();
 
-            Assert.Equal(0f, Music.volume);
             Assert.All(blocks.GetComponentsInChildren<Transform>().Where(t => t.name == "item"), t => Assert.Equal(Vector3.zero, t.localScale));
             Step(0.3f);
             Assert.False(loading.gameObject.activeSelf);
-            Assert.InRange(Music.volume, 0.2f, 0.6f);
             Assert.True(Spil.Instance.BannerVisible);
             Step(0.3f);
             Assert.Equal(0.8f, Music.volume, 3);
@@ -845,7 +843,7 @@ namespace Game.Tests
             Object.DontDestroyOnLoad(loading.gameObject);
             ContainerManager.Add(loading);
             var scene = Root();
-            var launcher = Set(Add<SceneLauncherButton>(scene), "ascyncLoad", true);
+            var launcher = Set(Set(Add<SceneLauncherButton>(scene), "ascyncLoad", true), "targetScene", ApplicationScenes.Level);
             var link = Add<UrlOpenButton>(scene);
             var toggle = Add<Toggle>(scene);
             var cached = Set(Set(Add<CachedStateToggle>(scene), "key", "tips"), "toggle", toggle);
@@ -872,7 +870,7 @@ namespace Game.Tests
             Assert.True(loading.gameObject.activeSelf);
             Assert.False(loading.Target.isDone);
             Step(0.1f);
-            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.Equal("Level", SceneManager.GetActiveScene().name);
             Assert.True(loading.Target.isDone);
             Assert.True(scene == null);
         }

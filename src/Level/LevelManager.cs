@@ -56,9 +56,9 @@ namespace Level
 
 			if (ContainerManager.Contains<ApplicationManager>())
 			{
-				// The global multipliers are applied to the shared LevelParameters in place, so
-				// building a second manager on the same settings scales the distance and reward
-				// again.
+				// The global multipliers scale a copy, so the record's shared values stay as they are
+				// for the next play.
+				this.levelSettings.LevelParameters = this.levelSettings.LevelParameters.Clone();
 				this.levelSettings.LevelParameters.LevelDistance *= ContainerManager.Get<ApplicationManager>().GlobalLevelSettings.LevelDistance;
 				this.levelSettings.LevelParameters.LevelReward *= ContainerManager.Get<ApplicationManager>().GlobalLevelSettings.LevelReward;
 			}

@@ -23,5 +23,10 @@ namespace Level
 		/// Number of zombie kills needed to trigger the one special move per level.
 		/// </summary>
 		public int ZombiesForSpecialAbility = 3;
+
+		public LevelParameters Clone()
+		{
+			return (LevelParameters)MemberwiseClone();
+		}
 	}
 }

@@ -9,7 +9,7 @@ namespace Level
 {
     /// <summary>
     /// Plays random ambient clips at random intervals and fades the level music in and out,
-    /// following the music settings.
+    /// following the music and sounds settings.
     /// </summary>
     public sealed class LevelSounds : MonoBehaviour
     {
@@ -47,10 +47,10 @@ namespace Level
 
             if (Container.ContainerManager.Contains<ApplicationManager>())
             {
-                // Watches the IsMusicOn setting each frame so a toggle during the level takes
-                // effect at once.
+                // Watches the music and sounds settings each frame so a toggle during the level
+                // takes effect at once.
                 musicVolumeDisposable = Container.ContainerManager.Get<ApplicationManager>().ApplicationSettings
-                    .ObserveEveryValueChanged(x => x.IsMusicOn)
+                    .ObserveEveryValueChanged(x => (x.IsMusicOn, x.IsSoundsOn))
                     .Subscribe(_ => OnMusicVolumeChanged());
                 OnMusicVolumeChanged();
                 // SetUpdate(true) makes the fade run on unscaled time, so it still plays while

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using AI;
 using Common.AccelerationSystem;
+using Common.Components;
 using Common.DamageSystem;
 using Common.Extensions;
 using Common.FSM;
+using Common.GUI;
 using Container;
 using Level.Install.States;
 using Units.Cars;
@@ -79,6 +81,10 @@ namespace Level.Install
             carController.ApplyAbilities();
             // Restarts the acceleration toward the upgraded top speed.
             carController.Accelerate(carModel.CurrentMoveSpeed);
+
+            var gasTank = carView.gameObject.AddComponent<GasTankComponent>();
+            gasTank.Init(levelSettings.LevelParameters.LevelFuelCapacity);
+            ContainerManager.Get<IDisplayer>().Display(gasTank);
 
             levelSettings.CameraRig.transform.SetParent(carTransform);
             levelSettings.CameraRig.transform.ResetLocal();

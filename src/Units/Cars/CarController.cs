@@ -20,6 +20,7 @@ namespace Units.Cars
         private readonly MoveComponent moveComponent;
         private readonly RotateComponent rotateComponent;
         private readonly DamageTrigger damageTrigger;
+        private bool specialAbilityPlaying;
 
         private const float IMMORTAL_TIME = 3;
         public bool IsImmortal { get; private set; }
@@ -120,6 +121,12 @@ namespace Units.Cars
 
         public void Accelerate(float targetSpeed)
         {
+            // The special move holds the car at its top speed until it completes.
+            if (specialAbilityPlaying)
+            {
+                return;
+            }
+
             // Requests below the minimum speed are clamped up to MinMoveSpeed.
             if (targetSpeed < carModel.MinMoveSpeed)
             {
@@ -138,10 +145,13 @@ namespace Units.Cars
         public void UseSpecialAbility(Action onComplete)
         {
             CarSpecialAbility specialAbility = new CarSpecialAbility(carModel);
+            accelerationComponent.Deinit();
+            specialAbilityPlaying = true;
             specialAbility.Execute();
             // Completed is subscribed after Execute, so completion raised during Execute is not
             // seen.
             specialAbility.Completed += onComplete;
+            specialAbility.Completed += () => specialAbilityPlaying = false;
         }
 
         public void RemoveTail()

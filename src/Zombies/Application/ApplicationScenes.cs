@@ -5,6 +5,7 @@ namespace Zombies.Application
     /// </summary>
     public enum ApplicationScenes
     {
-        MainMenu
+        MainMenu,
+        Level
     }
 }

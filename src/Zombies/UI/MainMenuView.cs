@@ -152,8 +152,6 @@ namespace Zombies.UI
                 musicVolumeDisposable = ContainerManager.Get<ApplicationManager>().ApplicationSettings
                     .ObserveEveryValueChanged(s => s.IsMusicOn)
                     .Subscribe(_ => OnMusicVolumeChanged());
-                // The subscription sets the full level at once; the fade starts from silence.
-                backgroundMusic.volume = 0.0f;
 
                 // Fades to the full level or to zero; SetUpdate(true) makes the fade run on
                 // unscaled time even while the game is paused.
