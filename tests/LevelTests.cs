@@ -567,6 +567,11 @@ namespace Game.Tests
             RunOver("Barrel");
             Assert.Equal(Vector3.zero, settings.GUIRoot.localScale);
             Assert.Equal(CarModel.MaxMoveSpeed, CarModel.CurrentMoveSpeed);
+
+            // Once it completes, a barrel slows the car again.
+            Step(3.1f);
+            RunOver("Barrel");
+            Assert.True(CarModel.CurrentMoveSpeed < CarModel.MaxMoveSpeed);
             AssertNoErrors();
         }
 
