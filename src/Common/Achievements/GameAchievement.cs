@@ -17,6 +17,8 @@ namespace Common.Achievements
             Reward = reward;
         }
 
+        #region IGameAchievement implementation
+
         public string Id { get; }
         public AchievementsNames Name { get; }
         public string Description { get; }
@@ -25,5 +27,7 @@ namespace Common.Achievements
         public bool Completed { get; }
         public Sprite Sprite { get; }
         public ICurrency Reward { get; }
+
+        #endregion
     }
 }

@@ -23,8 +23,6 @@ namespace Common.Advertisement
         // No interstitial has been shown yet, so the first one is never held back.
         private float lastInterstitialTime = float.NegativeInfinity;
 
-        public Type ItemType => typeof(AdvertisementManager);
-
         public bool IsAvailable { get; set; } = true;
 
         public bool IsMaxCoefficient => coefficientCounter >= MAX_COEFFICIENT_COUNTER;
@@ -68,8 +66,14 @@ namespace Common.Advertisement
             }
         }
 
+        #region IContainerItem implementation
+
+        public Type ItemType => typeof(AdvertisementManager);
+
         public void Dispose()
         {
         }
+
+        #endregion
     }
 }

@@ -20,6 +20,8 @@ namespace Common.FSM
             this.rules = rules;
         }
 
+        #region IFiniteStateMachine implementation
+
         public void AddListener(TListener listener, TState state)
         {
             listeners[state] = listener;
@@ -59,5 +61,7 @@ namespace Common.FSM
 
             listeners.Clear();
         }
+
+        #endregion
     }
 }

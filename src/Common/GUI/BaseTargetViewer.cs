@@ -22,6 +22,8 @@ namespace Common.GUI
             Show();
         }
 
+        #region ITargetViewer implementation
+
         Type ITargetViewer.TargetType
         {
             get { return typeof(TTarget); }
@@ -31,5 +33,7 @@ namespace Common.GUI
         {
             Show(target as TTarget);
         }
+
+        #endregion
     }
 }

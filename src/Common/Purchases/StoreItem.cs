@@ -15,8 +15,12 @@ namespace Common.Purchases
             ItemInfo = itemInfo;
         }
 
+        #region IStoreItem implementation
+
         public IEnumerable<ICurrency> Currencies { get; }
 
         public StoreItemInfo ItemInfo { get; }
+
+        #endregion
     }
 }

@@ -22,11 +22,11 @@ namespace Common.Purchases
         private Action<string, string> onPurchased;
         private Action<string> onError;
 
+        #region IStoreManager implementation
+
         public event Action Initialized = delegate { };
 
         public bool IsInitialized { get; private set; }
-
-        public Type ItemType => typeof(IStoreManager);
 
         /// <summary>
         /// Initialized is raised when the store answers, also after a repeated Init.
@@ -76,9 +76,17 @@ namespace Common.Purchases
 
         public string GetStoreId(string itemId) => CAR_STORE_ID_PREFIX + itemId;
 
+        #endregion
+
+        #region IContainerItem implementation
+
+        public Type ItemType => typeof(IStoreManager);
+
         public void Dispose()
         {
         }
+
+        #endregion
 
         #region IStoreListener implementation
 

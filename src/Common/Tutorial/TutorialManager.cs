@@ -33,7 +33,11 @@ namespace Common.Tutorial
             return isNew;
         }
 
+        #region IContainerItem implementation
+
         Type IContainerItem.ItemType => typeof(TutorialManager);
         void IDisposable.Dispose() { }
+
+        #endregion
     }
 }

@@ -104,9 +104,13 @@ namespace Level.Install
             InstallComplete();
         }
 
+        #region IDisposable implementation
+
         public void Dispose()
         {
             installerFSM.Dispose();
         }
+
+        #endregion
     }
 }

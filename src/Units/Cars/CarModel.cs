@@ -28,6 +28,8 @@ namespace Units.Cars
 
         private float health;
 
+        #region IDestroyableModel implementation
+
         public event Action Destroyed = delegate { };
         public event Action HealthChanged = delegate { };
 
@@ -43,8 +45,6 @@ namespace Units.Cars
             }
         }
 
-        public float HealthPercentage { get { return health / StartHealth; } }
-
         public void TakeDamage(float damage)
         {
             Health = Math.Max(0f, health - damage);
@@ -54,6 +54,10 @@ namespace Units.Cars
                 Destroyed();
             }
         }
+
+        #endregion
+
+        public float HealthPercentage { get { return health / StartHealth; } }
 
         /// <summary>
         /// Multiplies each stat by its ability's current grade; call once per fresh clone, as the
@@ -99,6 +103,8 @@ namespace Units.Cars
             return clone;
         }
 
+        #region IAccelerationModel implementation
+
         float IAccelerationModel.CurrentSpeed { get { return CurrentMoveSpeed; } }
 
         float IAccelerationModel.TurnRate { get { return RotationSpeed; } }
@@ -106,5 +112,7 @@ namespace Units.Cars
         float IAccelerationModel.MinSpeed { get { return MinMoveSpeed; } }
 
         float IAccelerationModel.MaxSpeed { get { return MaxMoveSpeed; } }
+
+        #endregion
     }
 }

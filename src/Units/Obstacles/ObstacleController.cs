@@ -33,9 +33,13 @@ namespace Units.Obstacles
 
         public string DestructionEffectId { get { return obstacleModel.ObstacleName; } }
 
+        #region IDestroyableController implementation
+
         public bool IsImmortal { get { return false; } }
 
         public IDestroyableModel DestroyableModel { get { return obstacleModel; } }
+
+        #endregion
 
         public Transform GetTransform()
         {

@@ -19,6 +19,8 @@ namespace Units.Obstacles
 
         private float health;
 
+        #region IDestroyableModel implementation
+
         public event Action Destroyed = delegate { };
         public event Action HealthChanged = delegate { };
 
@@ -36,6 +38,8 @@ namespace Units.Obstacles
                 Destroyed();
             }
         }
+
+        #endregion
 
         public ObstacleModel Clone()
         {

@@ -41,9 +41,15 @@ namespace Units.Zombies
 
         public string DestructionEffectId { get { return zombieModel.ZombieName; } }
 
+        #region IDestroyableController implementation
+
         public bool IsImmortal { get { return false; } }
 
         public IDestroyableModel DestroyableModel { get { return zombieModel; } }
+
+        #endregion
+
+        #region IAIStrategyContext implementation
 
         public Transform GetTransform()
         {
@@ -55,6 +61,8 @@ namespace Units.Zombies
             var car = target as CarController;
             followComponent.Init(car != null ? car.GetTransform() : null, zombieObject.GetComponent<Rigidbody>(), zombieModel.Speed, zombieModel.TurnRate);
         }
+
+        #endregion
 
         private void OnDestroyed()
         {

@@ -18,6 +18,8 @@ namespace Units.Zombies
 
         private float health;
 
+        #region IDestroyableModel implementation
+
         public event Action Destroyed = delegate { };
         public event Action HealthChanged = delegate { };
 
@@ -35,6 +37,8 @@ namespace Units.Zombies
                 Destroyed();
             }
         }
+
+        #endregion
 
         public void Restore()
         {
