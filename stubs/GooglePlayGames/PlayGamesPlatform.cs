@@ -62,9 +62,6 @@ namespace GooglePlayGames
             callback?.Invoke(user.authenticated);
         }
 
-        public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) =>
-            callback?.Invoke(progress.Keys.Select(id => (IAchievementDescription)new Description { id = id }).ToArray());
-
         public void LoadAchievements(Action<IAchievement[]> callback) =>
             callback?.Invoke(progress.Select(p => (IAchievement)new Achievement { id = p.Key, percentCompleted = p.Value }).ToArray());
 
@@ -103,12 +100,6 @@ namespace GooglePlayGames
             public string id { get; set; }
             public double percentCompleted { get; set; }
             public bool completed => percentCompleted >= 100.0;
-        }
-
-        private sealed class Description : IAchievementDescription
-        {
-            public string id { get; set; }
-            public string achievedDescription => id;
         }
     }
 }

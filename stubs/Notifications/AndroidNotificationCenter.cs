@@ -1,7 +1,6 @@
 // Stand-in for Unity Mobile Notifications (Unity.Notifications.Android, a device): channels and notifications kept in memory.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace Unity.Notifications.Android

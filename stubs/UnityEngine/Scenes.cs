@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {

@@ -7,7 +7,6 @@ namespace UnityEngine.SocialPlatforms
     public interface ISocialPlatform
     {
         ILocalUser localUser { get; }
-        void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback);
         void LoadAchievements(Action<IAchievement[]> callback);
         void ShowAchievementsUI();
     }
@@ -28,7 +27,6 @@ namespace UnityEngine.SocialPlatforms
 
     public interface IAchievementDescription
     {
-        string id { get; set; }
         string achievedDescription { get; }
     }
 }
@@ -44,7 +42,6 @@ namespace UnityEngine
         public static ISocialPlatform Active { get => active ??= new LocalPlatform(); set => active = value; }
 
         public static ILocalUser localUser => Active.localUser;
-        public static void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) => Active.LoadAchievementDescriptions(callback);
         public static void LoadAchievements(Action<IAchievement[]> callback) => Active.LoadAchievements(callback);
         public static void ShowAchievementsUI() => Active.ShowAchievementsUI();
 
@@ -54,7 +51,6 @@ namespace UnityEngine
             public string id => "";
             public bool authenticated => false;
             public void Authenticate(Action<bool, string> callback) => callback?.Invoke(false, "No social platform is active");
-            public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback) => callback?.Invoke(new IAchievementDescription[0]);
             public void LoadAchievements(Action<IAchievement[]> callback) => callback?.Invoke(new IAchievement[0]);
             public void ShowAchievementsUI() { }
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Container;
 using Data.Records;
@@ -13,9 +12,6 @@ namespace Common.Achievements
     /// </summary>
     public sealed class AchievementsManager : IContainerItem
     {
-        private readonly AchievementBuilder builder = new AchievementBuilder();
-        private List<IGameAchievement> achievements = new List<IGameAchievement>();
-
         public Type ItemType => typeof(AchievementsManager);
 
         /// <summary>
@@ -32,23 +28,11 @@ namespace Common.Achievements
         }
 
         /// <summary>
-        /// Loads the platform's achievements with their descriptions, then opens its achievements screen.
+        /// Opens the platform's achievements screen.
         /// </summary>
         public void LoadAchievements()
         {
-            UnityEngine.Social.LoadAchievements(loaded =>
-            {
-                UnityEngine.Social.LoadAchievementDescriptions(descriptions =>
-                {
-                    achievements = loaded
-                        .Select(a => new { Achievement = a, Description = descriptions.FirstOrDefault(d => d.id == a.id) })
-                        .Where(a => a.Description != null)
-                        .Select(a => builder.Build(a.Achievement, a.Description, false, null))
-                        .ToList();
-
-                    UnityEngine.Social.ShowAchievementsUI();
-                });
-            });
+            UnityEngine.Social.ShowAchievementsUI();
         }
 
         public void Dispose()
