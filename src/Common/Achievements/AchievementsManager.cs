@@ -12,8 +12,6 @@ namespace Common.Achievements
     /// </summary>
     public sealed class AchievementsManager : IContainerItem
     {
-        public Type ItemType => typeof(AchievementsManager);
-
         /// <summary>
         /// Adds progress steps; a name without a record is ignored.
         /// </summary>
@@ -22,7 +20,10 @@ namespace Common.Achievements
             var record = Database.RuntimeInstance.GetTable<AchievementRecord>().Records
                 .FirstOrDefault(r => r.AchievementsName == achievement);
 
-            if (record == null) return;
+            if (record == null)
+            {
+                return;
+            }
 
             GooglePlayGames.PlayGamesPlatform.Instance.IncrementAchievement(record.AchievementId, progress, success => { });
         }
@@ -35,8 +36,14 @@ namespace Common.Achievements
             UnityEngine.Social.ShowAchievementsUI();
         }
 
+        #region IContainerItem implementation
+
+        public Type ItemType => typeof(AchievementsManager);
+
         public void Dispose()
         {
         }
+
+        #endregion
     }
 }
