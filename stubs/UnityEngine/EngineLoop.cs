@@ -42,7 +42,10 @@ namespace UnityEngine
                 foreach (var v in Running().OfType<VideoPlayer>()) v.Advance(Time.unscaledDeltaTime);
                 var due = nextStep.FindAll(n => n.frame < Time.frameCount);
                 nextStep.RemoveAll(n => n.frame < Time.frameCount);
-                due.ForEach(n => Run(n.action));
+                foreach (var n in due)
+                {
+                    try { n.action(); } catch (Exception e) { Report(e); }
+                }
                 Updating?.Invoke();
                 Physics(Time.deltaTime);
                 foreach (var b in Running()) if (b.running && b.started) Send(b, "LateUpdate");
@@ -116,21 +119,20 @@ namespace UnityEngine
                 methods[(t, message)] = m;
             }
             if (m == null) return;
-            Run(() => m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null));
-        }
-
-        static void Run(Action action)
-        {
             try
             {
-                action();
+                m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null);
             }
-            catch (Exception e)
+            catch (TargetInvocationException e)
             {
-                var thrown = e is TargetInvocationException t ? t.InnerException : e;
-                Exceptions.Add(thrown);
-                Debug.LogException(thrown);
+                Report(e.InnerException);
             }
+        }
+
+        static void Report(Exception e)
+        {
+            Exceptions.Add(e);
+            Debug.LogException(e);
         }
 
         /// <summary>Awake on first activation, then OnEnable / OnDisable as the behaviour's active-and-enabled state changes.</summary>
