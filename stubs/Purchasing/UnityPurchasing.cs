@@ -3,6 +3,7 @@
 // Answers come on the next engine step.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
@@ -96,12 +97,8 @@ namespace UnityEngine.Purchasing
         /// <summary>On the next step, OnInitialized with a controller that knows every product the builder names.</summary>
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            var products = new List<Product>();
-            foreach (var id in builder.ProductIds)
-            {
-                products.Add(new Product(id, catalogue.TryGetValue(id, out var price) ? price : 0m));
-            }
-            var controller = new StoreController(listener, new ProductCollection(products));
+            var controller = new StoreController(listener, new ProductCollection(
+                builder.ProductIds.Select(id => new Product(id, catalogue.TryGetValue(id, out var price) ? price : 0m))));
             EngineLoop.RunNextStep(() => listener.OnInitialized(controller, controller));
         }
 

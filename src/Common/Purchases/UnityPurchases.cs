@@ -26,7 +26,7 @@ namespace Common.Purchases
 
         public event Action Initialized = delegate { };
 
-        public bool IsInitialized { get; private set; }
+        public bool IsInitialized => storeController != null;
 
         /// <summary>
         /// Initialized is raised when the store answers, also after a repeated Init.
@@ -93,7 +93,6 @@ namespace Common.Purchases
         public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
         {
             storeController = controller;
-            IsInitialized = true;
             Initialized();
         }
 
