@@ -672,6 +672,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void VipTapBeforeTheStoreAnswersBuysNothingAndTheButtonStays()
+        {
+            Install();
+            var buttons = Root();
+            var vip = Add<SubscriptionButton>(buttons);
+            vip.gameObject.AddComponent<Button>();
+            buttons.gameObject.SetActive(true);
+
+            vip.GetComponent<Button>().onClick.Invoke();
+            Step(0.1f);
+            Assert.True(vip.gameObject.activeSelf);
+            Assert.False(Tracked("iapPurchased"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void AtStartAdsWaitForTheStoreThenFollowTheNoAdsPurchase()
         {
             foreach (var owned in new[] { false, true })

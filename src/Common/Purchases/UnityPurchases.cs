@@ -52,6 +52,12 @@ namespace Common.Purchases
 
         public void TryUnlock(string itemId, Action<string, string> onPurchased, Action<string> onError = null)
         {
+            if (!IsInitialized)
+            {
+                onError?.Invoke("Store is not initialized");
+                return;
+            }
+
             this.onPurchased = onPurchased;
             this.onError = onError;
             storeController.InitiatePurchase(itemId);
