@@ -16,16 +16,14 @@ public sealed class LocalNotification
     //
     public static void SendNotification(int id, long delay, string title, string message)
     {
-        // The id argument is not passed to the notification, so CancelNotification cannot target
-        // notifications sent here by that id.
-        AndroidNotificationCenter.SendNotification(new AndroidNotification
+        AndroidNotificationCenter.SendNotificationWithExplicitID(new AndroidNotification
         { 
             Title = title,
             Text = message,
             SmallIcon = "notify_icon_small",
             LargeIcon = "notify_icon_small",
             FireTime = DateTime.Now.AddSeconds(delay)
-        }, targetChannel);
+        }, targetChannel, id);
     }
 
     public static void CancelNotification(int id)

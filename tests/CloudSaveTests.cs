@@ -99,9 +99,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SignInWithAFailedFetchPushesTheLocalAccount()
+        public void SignInWithAFailedFetchKeepsTheCloudSave()
         {
             Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", "player-7");
+            var cloudSave = JsonSerializer.Serialize(new RemotePlayerAccount("player-7", "", new string('0', 78), 300, 5) { Day = 4 });
+            Cloud.Values["player-7"] = cloudSave;
             // The fetch goes to a port that takes the connection and never answers; closing it fails the fetch.
             var silent = new TcpListener(IPAddress.Loopback, 0);
             silent.Start();
@@ -111,11 +113,11 @@ namespace Game.Tests
             StepUntil(() => PlayerPrefs.GetInt("logout", -1) == 0);
             Environment.SetEnvironmentVariable("KEY_VALUE_SERVICE_URL", CloudUrl);
             silent.Stop();
-            StepUntil(() => Cloud.Values.ContainsKey("player-7"));
+            StepUntil(() => ContainerManager.Contains<IStoreManager>());
+            for (var i = 0; i < 30; i++, Thread.Sleep(10)) EngineLoop.Step(0.01f);
 
-            var pushed = JsonSerializer.Deserialize<RemotePlayerAccount>(Cloud.Values["player-7"]);
-            Assert.Equal(-1, pushed.Day);
-            Assert.Equal(1u, pushed.CurrentLevel);
+            Assert.Equal(cloudSave, Cloud.Values["player-7"]);
+            Assert.Equal(1u, Remote.CurrentLevel);
         }
 
         [Fact]
@@ -172,13 +174,13 @@ namespace Game.Tests
             Step(0.6f);
             Assert.True(store.IsInitialized);
 
-            // Signed in, the fetch finds nothing stored: nothing is merged or pushed.
+            // Signed in, the fetch finds nothing stored: the local account becomes the cloud save.
             Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER_ID", "player-7");
             view.OnLogin();
-            StepUntil(() => logout.activeSelf);
+            StepUntil(() => logout.activeSelf && Cloud.Values.ContainsKey("player-7"));
             Assert.Equal("player-7", Remote.PlayerId);
             Assert.Equal(0, PlayerPrefs.GetInt("logout"));
-            Assert.Empty(Cloud.Values);
+            Assert.Equal(JsonSerializer.Serialize(Remote), Cloud.Values["player-7"]);
 
             view.OnLogout();
             Assert.False(Social.localUser.authenticated);

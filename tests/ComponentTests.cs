@@ -302,18 +302,24 @@ namespace Game.Tests
             Assert.Equal(new[] { body.transform }, entered);
             Assert.Equal(new[] { body.transform }, exited);
 
-            // TargetTrigger compares the distance squared, every frame, until Deinit.
+            // TargetTrigger reports a target within its distance every frame, until Deinit or its destruction.
             var detections = 0;
             var watcher = New<TargetTrigger>();
             var target = new GameObject("target").transform;
             target.position = new Vector3(0f, 0f, 5f);
-            watcher.Init(target, 9f, () => detections++);
+            watcher.Init(target, 4f, () => detections++);
             Step(0.2f);
             target.position = new Vector3(0f, 0f, 3f);
             Step(0.2f);
             watcher.Deinit();
             Step(0.2f);
             Assert.Equal(2, detections);
+            watcher.Init(target, 4f, () => detections++);
+            Object.Destroy(watcher.gameObject);
+            Step(0.1f); // the frame it is destroyed at the end of
+            detections = 0;
+            Step(0.2f);
+            Assert.Equal(0, detections);
 
             // A wall turns what enters it along its own axis and pushes obstacles on by its width.
             var wall = New<WallComponent>();

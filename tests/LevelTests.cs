@@ -265,8 +265,9 @@ namespace Game.Tests
             Assert.True(Vector3.Dot(walker.position - Car.position, Car.forward) > -2f);
             Assert.Equal(5, ai.AiTransforms.Count());
 
+            // Walkers the car leaves behind come back ahead and restart the spawn timer, so the fourth comes later.
             Step(10f);
-            Assert.Equal(4, OnRoad("Walker").Length);
+            Assert.Equal(3, OnRoad("Walker").Length);
             Assert.Equal(6, ai.AiTransforms.Count());
             Assert.Equal(2, OnRoad("Barrel").Length);
             Assert.Empty(OnRoad("Runner"));
@@ -279,6 +280,9 @@ namespace Game.Tests
             var plane = settings.Plane.position;
             Assert.Equal((0f, 0f), (plane.x % 10f, plane.z % 10f));
             Assert.InRange(Mathf.Abs(plane.z - Car.position.z), 0f, 10f);
+            // Driving straight along the road, the plane never steps sideways.
+            EngineLoop.Step(0.01f);
+            Assert.Equal((0f, 0f), (plane.x, settings.Plane.position.x));
 
             Step(7.4f);
             Assert.Equal(4, OnRoad("Walker").Length);
@@ -517,7 +521,10 @@ namespace Game.Tests
             Step(0.5f);
             Assert.Equal((0f, 0f), (Time.timeScale, AudioListener.volume));
             Assert.True(countdown.activeSelf);
-            Step(0.7f);
+            // Focus lost again during the countdown: the sound comes back at its level all the same.
+            EngineLoop.SetApplicationFocus(false);
+            EngineLoop.SetApplicationFocus(true);
+            Step(1.2f);
             Assert.Equal((1f, 1f), (Time.timeScale, AudioListener.volume));
             Assert.False(countdown.activeSelf);
             Assert.True(Spil.Instance.BannerVisible);

@@ -13,6 +13,7 @@ using Common.DailyBonus;
 using Common.Effects;
 using Common.EventsSystem;
 using Common.FSM;
+using Common.General;
 using Common.GUI;
 using Common.Purchases;
 using Common.Serialization;
@@ -800,6 +801,24 @@ namespace Game.Tests
             Step(2 * VideoPlayer.ClipLength);
             Until(() => Part<Text>(view, "displayText").text == "A");
             Assert.Equal(3, requests);
+
+            // The next menu's view goes on from the entry shown and still switches after its loops.
+            CloseScene();
+            scene = Root();
+            view = Add<CrossPromoView>(scene);
+            Set(view, "objectToHide", Child(view.gameObject, "panel"));
+            scene.gameObject.SetActive(true);
+            Until(() => Part<Text>(view, "displayText").text == "A");
+            Step(2 * VideoPlayer.ClipLength);
+            Until(() => Part<Text>(view, "displayText").text == "B");
+
+            // A loader used again after a failed download downloads again.
+            var loader = new VideoLoader();
+            var failures = 0;
+            loader.Load(url + "gone.txt", _ => { }, () => failures++);
+            Until(() => failures == 1);
+            loader.Load(url + "gone.txt", _ => { }, () => failures++);
+            Until(() => failures == 2);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -834,6 +853,16 @@ namespace Game.Tests
             Assert.True(app.FreePowerupIsAvalable);
             Assert.Equal("disableSprite", icon.sprite.name);
             Assert.False(loading.gameObject.activeSelf);
+
+            // Shown again, a video closed before its end hides the loading view and requests the next one.
+            power.gameObject.SetActive(false);
+            power.gameObject.SetActive(true);
+            Step(0.1f);
+            Spil.Instance.RewardedVideoWatched = false;
+            power.OnPointerClick();
+            Step(0.2f);
+            Assert.False(loading.gameObject.activeSelf);
+            Assert.Equal("activeSprite", icon.sprite.name);
 
             // No video to be had: the button stays off and a click does nothing.
             Spil.Instance.RewardedVideoAvailable = false;

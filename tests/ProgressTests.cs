@@ -198,6 +198,10 @@ namespace Game.Tests
             // A later launch drops the first record.
             NotificationService.LaunchService(false);
             Assert.StartsWith("\U0001F381", scheduled[0].Notification.Text);
+
+            // Each reminder is sent under its record's id, so cancelling that id removes just that one.
+            LocalNotification.CancelNotification(Record<NotificationRecord>(r => r.NotificationId == 2).Id);
+            Assert.StartsWith("\U0001F3C6", Assert.Single(scheduled).Notification.Text);
         }
 
         [Fact]

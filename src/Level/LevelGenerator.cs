@@ -164,15 +164,17 @@ namespace Level
         {
             // simple follow
             var magnitude = carTransform.position - planeTransform.position;
-            if (magnitude.sqrMagnitude > levelSettings.TileSize)
+            if (magnitude.sqrMagnitude > levelSettings.TileSize * levelSettings.TileSize)
             {
-                // Moves the plane one whole tile toward the car on each axis, so the tiled texture
-                // stays aligned.
-                var x = carTransform.position.x > planeTransform.position.x
+                // Moves the plane one whole tile toward the car on each axis the car is a tile
+                // away on, so the tiled texture stays aligned.
+                var x = Mathf.Abs(magnitude.x) <= levelSettings.TileSize ? planeTransform.position.x
+                    : carTransform.position.x > planeTransform.position.x
                     ? planeTransform.position.x + levelSettings.TileSize
                     : planeTransform.position.x - levelSettings.TileSize;
 
-                var z = carTransform.position.z > planeTransform.position.z
+                var z = Mathf.Abs(magnitude.z) <= levelSettings.TileSize ? planeTransform.position.z
+                    : carTransform.position.z > planeTransform.position.z
                     ? planeTransform.position.z + levelSettings.TileSize
                     : planeTransform.position.z - levelSettings.TileSize;
 
@@ -267,7 +269,7 @@ namespace Level
                 if (zombieParameters != null && generatedZombiesTransforms.Count(z => z.Value == zombieName && z.Key.gameObject.activeSelf) < zombieParameters.Count)
                 {
                     SetSpawnPosition(other);
-                    ScheduleObstacleSpawn(zombieName);
+                    ScheduleZombieSpawn(zombieName);
                     other.gameObject.SetActive(true);
                 }
                 else

@@ -53,6 +53,8 @@ namespace Level
                     .ObserveEveryValueChanged(x => (x.IsMusicOn, x.IsSoundsOn))
                     .Subscribe(_ => OnMusicVolumeChanged());
                 OnMusicVolumeChanged();
+                // The settings set the full volume above; the music fades in from silence.
+                backgroundMusic.volume = 0f;
                 // SetUpdate(true) makes the fade run on unscaled time, so it still plays while
                 // timeScale is 0 during the revive prompt.
                 backgroundMusic.DOFade(startMusicVolume * (Container.ContainerManager.Get<ApplicationManager>().ApplicationSettings.IsMusicOn ? 1f : 0f), FADE_DURATION).SetUpdate(true);

@@ -45,7 +45,6 @@ namespace Unity.Notifications.Android
     {
         private static readonly List<AndroidNotificationChannel> channels = new List<AndroidNotificationChannel>();
         private static readonly List<ScheduledNotification> scheduled = new List<ScheduledNotification>();
-        private static int lastId;
 
         static AndroidNotificationCenter()
         {
@@ -53,7 +52,6 @@ namespace Unity.Notifications.Android
             {
                 channels.Clear();
                 scheduled.Clear();
-                lastId = 0;
             };
         }
 
@@ -69,12 +67,12 @@ namespace Unity.Notifications.Android
 
         public static AndroidNotificationChannel[] GetNotificationChannels() => channels.ToArray();
 
-        public static int SendNotification(AndroidNotification notification, string channelId)
+        /// <summary>A notification sent again with the same id replaces the scheduled one.</summary>
+        public static void SendNotificationWithExplicitID(AndroidNotification notification, string channelId, int id)
         {
-            var id = ++lastId;
+            scheduled.RemoveAll(n => n.Id == id);
             scheduled.Add(new ScheduledNotification { Id = id, Notification = notification, ChannelId = channelId });
             Debug.Log("Notifications: #" + id + " on " + channelId + " at " + notification.FireTime.ToString("u") + ": " + notification.Title + " " + notification.Text);
-            return id;
         }
 
         public static void CancelNotification(int id)

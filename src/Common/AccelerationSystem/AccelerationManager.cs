@@ -82,11 +82,15 @@ namespace Common.AccelerationSystem
         }
 
         /// <summary>
-        /// Re-registering a transform replaces its controller in one map, but the old controller's
-        /// reverse entry stays, so later deregistering that old controller removes the new mapping.
+        /// Re-registering a transform replaces its controller in both maps, so deregistering the old
+        /// controller later leaves the new mapping in place.
         /// </summary>
         public void RegisterAccelerationController(IAccelerationController accelerationController, Transform target)
         {
+            if (accelerationControllers.ContainsKey(target))
+            {
+                accelerationTransforms.Remove(accelerationControllers[target]);
+            }
             accelerationControllers[target] = accelerationController;
             accelerationTransforms[accelerationController] = target;
         }

@@ -68,9 +68,7 @@ namespace Common.Components
             // it is 0.5.
             float factor = (accelerationModel.CurrentSpeed - accelerationModel.MinSpeed) / (accelerationModel.MaxSpeed - accelerationModel.MinSpeed);
             float modifierMultiplier = minVelocity + (maxVelocity - minVelocity) * factor;
-            // Uses the raw difference of Euler angles, so crossing 0/360 shows up as a jump of
-            // about 360 degrees.
-            float localAngle = lastAngle.y - targetTransform.localEulerAngles.y;
+            float localAngle = Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y);
 
             if (Mathf.Abs(localAngle) > angle)
             {

@@ -46,6 +46,11 @@ namespace Common.Components
             }
         }
 
+        private void OnDestroy()
+        {
+            Deinit();
+        }
+
         private void DoUpdate()
         {
             if (target == null)
@@ -53,8 +58,7 @@ namespace Common.Components
                 return;
             }
 
-            // attackDistance is compared with the squared distance.
-            if (attackDistance >= (target.position - transform.position).sqrMagnitude)
+            if (attackDistance * attackDistance >= (target.position - transform.position).sqrMagnitude)
             {
                 if (onTargetDetected != null)
                 {

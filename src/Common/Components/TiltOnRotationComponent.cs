@@ -58,8 +58,8 @@ namespace Common.Components
             float localAngle = -(lastAngle.y - targetTransform.localEulerAngles.y) * tiltAngle;
             Quaternion quaternion = Quaternion.Euler(0f, 0f, 0f);
 
-            // Resets lastAngle to zero, so the first frame sees the whole current yaw as change.
-            lastAngle = quaternion.eulerAngles;      
+            // Starts from the current yaw, so the first frame sees no change.
+            lastAngle = targetTransform.localEulerAngles;      
 
             updater = Observable.EveryUpdate().Subscribe((_) =>
             {
@@ -79,7 +79,7 @@ namespace Common.Components
         {
             // With tiltAngle 3, a 2 degree turn in one frame aims for 6 degrees, with the opposite
             // sign.
-            float localAngle = -(lastAngle.y - targetTransform.localEulerAngles.y) * tiltAngle;
+            float localAngle = -Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y) * tiltAngle;
             Quaternion quaternion = Quaternion.Euler(0f, localAngle, localAngle);
 
             // Lerp by deltaTime × speed eases the tilt toward the aim instead of snapping to it.

@@ -77,7 +77,7 @@ namespace Common.Components
         {
             // The yaw change is measured per frame, so the threshold depends on frame rate. At 30
             // fps more change builds up per frame than at 60.
-            float localAngle = lastAngle.y - targetTransform.localEulerAngles.y;
+            float localAngle = Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y);
 
             if (Mathf.Abs(localAngle) >= angle)
             {

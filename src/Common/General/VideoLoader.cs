@@ -32,6 +32,10 @@ namespace Common.General
         /// Загружаем ли в данный момент
         /// </summary>
         bool downloading;
+        /// <summary>
+        /// Запрос текущей загрузки
+        /// </summary>
+        WWW www;
 
         /// <summary>
         /// Загрузить
@@ -70,6 +74,11 @@ namespace Common.General
 				{
 					disposable.Dispose();
 				}
+				if (www != null)
+				{
+					www.Dispose();
+				}
+				downloading = false;
 
 				disposable = Observable.FromCoroutine(DownloadVideo).Subscribe();
 			}
@@ -85,7 +94,7 @@ namespace Common.General
 				yield break;
 			downloading = true;
 
-			var www = new WWW(strURL);
+			www = new WWW(strURL);
 			while (!www.isDone)
 			{
 				yield return null;
@@ -131,12 +140,13 @@ namespace Common.General
 
 			www.Dispose();
 			www = null;
+			downloading = false;
 			Resources.UnloadUnusedAssets();
 		}
 
 		/// <summary>
-		/// This cancels the running download and clears both callbacks, so a finished download
-		/// reports to no one.
+		/// This cancels the running download, releases its request and clears both callbacks, so a
+		/// finished download reports to no one.
 		/// </summary>
 		public void Dispose()
 		{
@@ -145,6 +155,11 @@ namespace Common.General
 			{
 				disposable.Dispose();
 			}
+			if (www != null)
+			{
+				www.Dispose();
+			}
+			downloading = false;
 
 
 			onComplete = null;

@@ -19,6 +19,8 @@ namespace Common.KeyValueOnlineStorage
 
 			if (callback != null)
 				callback(www);
+
+			www.Dispose();
 		}
 	}
 }

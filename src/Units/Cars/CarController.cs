@@ -21,6 +21,7 @@ namespace Units.Cars
         private readonly RotateComponent rotateComponent;
         private readonly DamageTrigger damageTrigger;
         private bool specialAbilityPlaying;
+        private readonly IDisposable impactDamageDisposable;
 
         private const float IMMORTAL_TIME = 3;
         public bool IsImmortal { get; private set; }
@@ -51,7 +52,7 @@ namespace Units.Cars
 
             // Re-initializes the damage trigger whenever the model's impact damage changes, polled
             // each frame.
-            this.ObserveEveryValueChanged(c => c.carModel.ImpactDamage).Subscribe(_ =>
+            impactDamageDisposable = this.ObserveEveryValueChanged(c => c.carModel.ImpactDamage).Subscribe(_ =>
             {
                 damageTrigger.Deinit();
                 damageTrigger.Init(carModel.ImpactDamage, false);
@@ -81,11 +82,14 @@ namespace Units.Cars
             moveComponent.Init(carView.GetRigidbody, carModel, Vector2.up);
             rotateComponent.Init(AccelerationModel);
 
-            // After 3 unscaled seconds the tail is restored and immortality ends; Dispose sets
-            // IsImmortal to true.
+            // After 3 unscaled seconds the tail is restored, unless the car was removed, and
+            // immortality ends; Dispose sets IsImmortal to true.
             Scheduler.MainThreadIgnoreTimeScale.Schedule(Scheduler.MainThreadIgnoreTimeScale.Now.AddSeconds(IMMORTAL_TIME), _ =>
             {
-                carView.GetTail().Init(carView.transform, carModel.MaxMoveSpeed);
+                if (carView != null)
+                {
+                    carView.GetTail().Init(carView.transform, carModel.MaxMoveSpeed);
+                }
                 IsImmortal = false;
             });
         }
@@ -193,6 +197,7 @@ namespace Units.Cars
                 carView.Dispose();
                 carView.RemoveObject();
                 carView = null;
+                impactDamageDisposable.Dispose();
             }
         }
 

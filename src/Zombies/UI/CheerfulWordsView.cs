@@ -47,7 +47,7 @@ namespace Zombies.UI
 			wordText.text = word;
 			contentSizeFitter.SetLayoutHorizontal();
 			wordText.transform.localPosition = new Vector2(wordText.rectTransform.sizeDelta.x / 2, wordText.transform.localPosition.y);
-			wordText.transform.DOScale(Vector3.one, moveDuration / 2f).SetEase(Ease.Linear).OnComplete(OnScaleComplete);
+			tween = wordText.transform.DOScale(Vector3.one, moveDuration / 2f).SetEase(Ease.Linear).OnComplete(OnScaleComplete);
 		}
 
 		private void OnScaleComplete()

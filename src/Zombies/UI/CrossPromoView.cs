@@ -28,10 +28,10 @@ namespace Zombies.UI
 
 		private void OnEnable()
 		{
+			videoPlayer.loopPointReached -= OnLoopPointReached;
+			videoPlayer.loopPointReached += OnLoopPointReached;
 			if (currentIndex < 0)
 			{
-				videoPlayer.loopPointReached -= OnLoopPointReached;
-				videoPlayer.loopPointReached += OnLoopPointReached;
 				SwitchBanner();
 			}
 
@@ -49,6 +49,7 @@ namespace Zombies.UI
 
 		public override void Show()
 		{
+			videoLoader?.Dispose();
 			videoLoader = new VideoLoader();
 
 			videoLoader.Load(currentData.VideoURL, (url) =>

@@ -76,6 +76,9 @@ namespace Zombies.UI
                 disposable.Dispose();
             }
             NativeWindowView.OnBackButtonClicked = null;
+            // A video still loading must not reach this screen's button once it is gone.
+            RewardedVideoHolder.OnLoaded = null;
+            RewardedVideoHolder.OnFailed = null;
             base.OnDestroy();
         }
 

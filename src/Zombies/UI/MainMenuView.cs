@@ -152,6 +152,8 @@ namespace Zombies.UI
                 musicVolumeDisposable = ContainerManager.Get<ApplicationManager>().ApplicationSettings
                     .ObserveEveryValueChanged(s => s.IsMusicOn)
                     .Subscribe(_ => OnMusicVolumeChanged());
+                // The subscription set the full volume; the music fades in from silence.
+                backgroundMusic.volume = 0.0f;
 
                 // Fades to the full level or to zero; SetUpdate(true) makes the fade run on
                 // unscaled time even while the game is paused.

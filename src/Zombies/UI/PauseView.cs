@@ -43,8 +43,12 @@ namespace Zombies.UI
         /// <param name="hasFocus"></param>
         public void OnApplicationFocus(bool hasFocus)
         {
-            // Saves the listener volume before the resume countdown mutes it.
-            soundsVolume = AudioListener.volume;
+            // Saves the listener volume before the resume countdown mutes it; while it is muted,
+            // the volume saved before is kept.
+            if (AudioListener.volume > 0)
+            {
+                soundsVolume = AudioListener.volume;
+            }
             isPaused = !hasFocus;
 
             // Drops any earlier subscriptions so repeated focus changes never stack them.

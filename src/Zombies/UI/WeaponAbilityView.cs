@@ -67,6 +67,7 @@ namespace Zombies.UI
         private void InitReward()
         {
             isReady = false;
+            isRewarded = false;
             abilityIcon.sprite = disableSprite;
             // Replaces handlers set by any other rewarded-video user, such as the revive view.
             RewardedVideoHolder.Reset();
@@ -87,7 +88,7 @@ namespace Zombies.UI
 
         private void OnVideoWatched()
         {
-            // isRewarded is never reset here, so only one reward per view instance.
+            // Kept until the next video is requested, so closing this one requests none.
             isRewarded = true;
             isReady = false;
             abilityIcon.sprite = disableSprite;

@@ -60,15 +60,15 @@ namespace Zombies.Application.Install.States
         {
             RemotePlayerAccount account = Container.ContainerManager.Get<ApplicationManager>().RemotePlayerAccount;
 
-            // The cloud save is keyed by the Play Games player id. A failed read is treated as "no
-            // save yet", so the local account is uploaded in its place.
+            // The cloud save is keyed by the Play Games player id. A read that finds no save uploads
+            // the local account in its place; a failed read leaves the cloud save as it is.
             KeyValueService.GetValueAsync(account.PlayerId, (bool success, string value) =>
             {
-                if (success)
+                if (success && !string.IsNullOrEmpty(value))
                 {
                     Container.ContainerManager.Get<ApplicationManager>().UpdatePlayerAccount(value);
                 }
-                else
+                else if (success)
                 {
                     Container.ContainerManager.Get<ApplicationManager>().SavePlayerAccount();
                 }
