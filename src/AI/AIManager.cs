@@ -31,24 +31,24 @@ namespace AI
         {
             add
             {
-                Action action = _targetsChanged;
-                Action action2;
+                Action current = _targetsChanged;
+                Action expected;
                 do
                 {
-                    action2  =  action;
-                    action   =  System.Threading.Interlocked.CompareExchange(ref _targetsChanged, (Action) Delegate.Combine(action2, value), action);
-                } while (action != action2);
+                    expected  =  current;
+                    current   =  System.Threading.Interlocked.CompareExchange(ref _targetsChanged, (Action) Delegate.Combine(expected, value), current);
+                } while (current != expected);
             }
 
             remove
             {
-                Action action2 = _targetsChanged;
-                Action source;
+                Action current = _targetsChanged;
+                Action expected;
                 do
                 {
-                    source  = action2;
-                    action2 = System.Threading.Interlocked.CompareExchange(ref _targetsChanged, (Action) Delegate.Remove(source, value), action2);
-                } while (action2 != source);
+                    expected = current;
+                    current  = System.Threading.Interlocked.CompareExchange(ref _targetsChanged, (Action) Delegate.Remove(expected, value), current);
+                } while (current != expected);
             }
         }
 

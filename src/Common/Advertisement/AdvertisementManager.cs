@@ -31,7 +31,7 @@ namespace Common.Advertisement
 
         public void ResetCoefficientCounter() => coefficientCounter = 0;
 
-        public void OnInterstitialShowen() => lastInterstitialTime = Time.realtimeSinceStartup;
+        public void OnInterstitialShown() => lastInterstitialTime = Time.realtimeSinceStartup;
 
         /// <summary>
         /// Null while ads are unavailable, and for an interstitial until GlobalSettings.InterstitialsTimer

@@ -23,11 +23,11 @@ namespace Common.DailyBonus
         private const int HOURS_FOR_REWARD = 12;
         private const string DATA_KEY = "daily_bonus_data";
         private const string DATE_TIME_FORMAT = "yyyy-MM-dd\\THH:mm:ss\\Z";
-        private const string DEFAILT_DAILY_CONFIG_NAME = "defaultDailyBonusConfig";
+        private const string DEFAULT_DAILY_CONFIG_NAME = "defaultDailyBonusConfig";
 
         public DailyBonusManager()
         {
-            ConfigData = UnityEngine.Resources.Load<UnityEngine.TextAsset>(DEFAILT_DAILY_CONFIG_NAME).text;
+            ConfigData = UnityEngine.Resources.Load<UnityEngine.TextAsset>(DEFAULT_DAILY_CONFIG_NAME).text;
             Init();
         }
 
@@ -39,7 +39,7 @@ namespace Common.DailyBonus
         /// </summary>
         public void Init()
         {
-            var init_data = JsonSerializer.Deserialize<DailyBonuses>(ConfigData);
+            var config = JsonSerializer.Deserialize<DailyBonuses>(ConfigData);
 
             if (UnityEngine.PlayerPrefs.HasKey(DATA_KEY))
             {
@@ -50,11 +50,11 @@ namespace Common.DailyBonus
                 dailyBonuses = new DailyBonuses();
                 // First run: one empty progress entry per config bonus, with the clock started
                 // now, so the first reward waits a full 12 hours.
-                dailyBonuses.Bonuses = new DailyBonus[init_data.Bonuses.Length];
+                dailyBonuses.Bonuses = new DailyBonus[config.Bonuses.Length];
                 for (int i = 0; i < dailyBonuses.Bonuses.Length; i++)
                     dailyBonuses.Bonuses[i] = new DailyBonus();
 
-                dailyBonuses.LastRewardDateTime = DateTime.UtcNow.ToString("yyyy-MM-dd\\THH:mm:ss\\Z");
+                dailyBonuses.LastRewardDateTime = DateTime.UtcNow.ToString(DATE_TIME_FORMAT);
                 SaveDailyBonusProgress();
             }
 
@@ -62,9 +62,9 @@ namespace Common.DailyBonus
             // here.
             for (int i = 0; i < dailyBonuses.Bonuses.Length; i++)
             {
-                dailyBonuses.Bonuses[i].Id = init_data.Bonuses[i].Id;
-                dailyBonuses.Bonuses[i].CurrencyAmount = init_data.Bonuses[i].CurrencyAmount;
-                dailyBonuses.Bonuses[i].CarId = init_data.Bonuses[i].CarId;
+                dailyBonuses.Bonuses[i].Id = config.Bonuses[i].Id;
+                dailyBonuses.Bonuses[i].CurrencyAmount = config.Bonuses[i].CurrencyAmount;
+                dailyBonuses.Bonuses[i].CarId = config.Bonuses[i].CarId;
             }
 
             if (!string.IsNullOrEmpty(dailyBonuses.LastRewardDateTime))
@@ -72,12 +72,12 @@ namespace Common.DailyBonus
                 lastRewardTime = DateTime.Parse(dailyBonuses.LastRewardDateTime);
                 // Round-trips now through the same format so both sides are compared at
                 // whole-second precision.
-                var d = DateTime.Parse(DateTime.UtcNow.ToString(DATE_TIME_FORMAT));
+                var now = DateTime.Parse(DateTime.UtcNow.ToString(DATE_TIME_FORMAT));
 
-                var a = (d - lastRewardTime).TotalHours;
+                var hoursSinceReward = (now - lastRewardTime).TotalHours;
                 // The current id is the count of rewarded entries, so rewards are handed out in
                 // array order; below 12 hours it stays -1 and no reward is offered.
-                if (a >= HOURS_FOR_REWARD)
+                if (hoursSinceReward >= HOURS_FOR_REWARD)
                     currentId = dailyBonuses.Bonuses.Count(b => b.Rewarded);
             }
         }
@@ -105,8 +105,7 @@ namespace Common.DailyBonus
 
         public DailyBonus RequestCarReward(string carId)
         {
-            var bonus = dailyBonuses.Bonuses.FirstOrDefault(b => b.CarId == carId);
-            return bonus;
+            return dailyBonuses.Bonuses.FirstOrDefault(b => b.CarId == carId);
         }
 
         /// <summary>

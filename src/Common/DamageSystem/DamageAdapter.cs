@@ -25,13 +25,13 @@ namespace Common.DamageSystem
             if (!ContainerManager.Get<AccelerationManager>().TryGetAccelerationModel(target, out targetAccelerationModel))
                 return damage;
 
-            IAccelerationModel destoyerAccMdl = null;
-            if (!ContainerManager.Get<AccelerationManager>().TryGetAccelerationModel(destroyer, out destoyerAccMdl))
+            IAccelerationModel destroyerAccelerationModel = null;
+            if (!ContainerManager.Get<AccelerationManager>().TryGetAccelerationModel(destroyer, out destroyerAccelerationModel))
                 return damage;
 
             // Two cars heading the same way at 20 and 15 give a factor of 5; head-on at those
             // speeds gives 35, and equal velocities give zero damage.
-            damage *= (target.forward * targetAccelerationModel.CurrentSpeed - destroyer.forward * destoyerAccMdl.CurrentSpeed).magnitude;
+            damage *= (target.forward * targetAccelerationModel.CurrentSpeed - destroyer.forward * destroyerAccelerationModel.CurrentSpeed).magnitude;
 
             return damage;
         }

@@ -17,8 +17,7 @@ namespace ValviLix.UnityDatabase
             {
                 if (runtimeDatabase == null)
                 {
-                    var tablesDatabase = LoadTablesDatabase();
-                    runtimeDatabase = new RuntimeDatabase(tablesDatabase);
+                    runtimeDatabase = new RuntimeDatabase(LoadTablesDatabase());
                 }
 
                 return runtimeDatabase;

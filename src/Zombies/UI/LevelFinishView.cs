@@ -261,7 +261,7 @@ namespace Zombies.UI
                         // returns to the menu.
                         ScenesLoader.LoadScene(ApplicationScenes.MainMenu, true);
                         interstitialAd.Show();
-                        ContainerManager.Get<AdvertisementManager>().OnInterstitialShowen();
+                        ContainerManager.Get<AdvertisementManager>().OnInterstitialShown();
                         return;
                     }
                 }

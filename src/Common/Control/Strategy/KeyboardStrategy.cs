@@ -21,26 +21,26 @@ namespace Common.Control.Strategy
         /// </summary>
         void IControlStrategy.DoUpdate()
         {
-            var rightDirection = Vector2.zero;
+            var leftDirection = Vector2.zero;
 
             if (Input.GetKey(KeyCode.D))
             {
-                rightDirection += Vector2.right;
+                leftDirection += Vector2.right;
             }
             if (Input.GetKey(KeyCode.A))
             {
-                rightDirection -= Vector2.right;
+                leftDirection -= Vector2.right;
             }
             if (Input.GetKey(KeyCode.W))
             {
-                rightDirection += Vector2.up;
+                leftDirection += Vector2.up;
             }
             if (Input.GetKey(KeyCode.S))
             {
-                rightDirection -= Vector2.up;
+                leftDirection -= Vector2.up;
             }
             // Raised every frame, including Vector2.zero when no key is held.
-            LeftManipulatorDirectionChanged(rightDirection);
+            LeftManipulatorDirectionChanged(leftDirection);
             // Right manipulator receives the absolute mouse position in screen pixels, not a
             // direction.
             RightManipulatorDirectionChanged(new Vector2(Input.mousePosition.x, Input.mousePosition.y));
