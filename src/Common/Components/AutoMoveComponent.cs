@@ -12,9 +12,9 @@ namespace Common.Components
     {
         private IDisposable updater;
 
-        public override void Init(Rigidbody objectRigidbody, IAccelerationModel accelerationModel, Vector2 dirction)
+        public override void Init(Rigidbody objectRigidbody, IAccelerationModel accelerationModel, Vector2 direction)
         {
-            base.Init(objectRigidbody, accelerationModel, dirction);
+            base.Init(objectRigidbody, accelerationModel, direction);
 
             if (updater != null)
             {

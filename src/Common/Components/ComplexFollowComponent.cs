@@ -24,7 +24,7 @@ namespace Common.Components
 
         private IDisposable updater;
 
-        private const float MIN_DISTANCE = 0.5f;
+        private const float MIN_SQR_DISTANCE = 0.5f;
 
         private void OnDestroy()
         {
@@ -90,7 +90,7 @@ namespace Common.Components
             transform.Rotate(Vector3.up * angleThisFrame);
 
             // Rotation still runs inside the stop radius. Only forward motion stops.
-            if (vectorToTarget.sqrMagnitude < MIN_DISTANCE)
+            if (vectorToTarget.sqrMagnitude < MIN_SQR_DISTANCE)
             {
                 return;
             }

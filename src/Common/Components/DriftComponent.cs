@@ -68,9 +68,9 @@ namespace Common.Components
             // it is 0.5.
             float factor = (accelerationModel.CurrentSpeed - accelerationModel.MinSpeed) / (accelerationModel.MaxSpeed - accelerationModel.MinSpeed);
             float modifierMultiplier = minVelocity + (maxVelocity - minVelocity) * factor;
-            float localAngle = Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y);
+            float yawDelta = Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y);
 
-            if (Mathf.Abs(localAngle) > angle)
+            if (Mathf.Abs(yawDelta) > angle)
             {
                 emissionLeft.enabled = true;
                 // Both wheels get the same multiplier. Only the left module's value was read as

@@ -22,7 +22,7 @@ namespace Common.Components
         /// <summary>
         /// The direction argument is not used.
         /// </summary>
-        public virtual void Init(Rigidbody objectRigidbody, IAccelerationModel accelerationModel, Vector2 dirction)
+        public virtual void Init(Rigidbody objectRigidbody, IAccelerationModel accelerationModel, Vector2 direction)
         {
             this.objectRigidbody = objectRigidbody;
             this.accelerationModel = accelerationModel;

@@ -55,9 +55,6 @@ namespace Common.Components
                 updater.Dispose();
             }
 
-            float localAngle = -(lastAngle.y - targetTransform.localEulerAngles.y) * tiltAngle;
-            Quaternion quaternion = Quaternion.Euler(0f, 0f, 0f);
-
             // Starts from the current yaw, so the first frame sees no change.
             lastAngle = targetTransform.localEulerAngles;      
 
@@ -79,11 +76,11 @@ namespace Common.Components
         {
             // With tiltAngle 3, a 2 degree turn in one frame aims for 6 degrees, with the opposite
             // sign.
-            float localAngle = -Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y) * tiltAngle;
-            Quaternion quaternion = Quaternion.Euler(0f, localAngle, localAngle);
+            float targetTilt = -Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y) * tiltAngle;
+            Quaternion targetRotation = Quaternion.Euler(0f, targetTilt, targetTilt);
 
             // Lerp by deltaTime × speed eases the tilt toward the aim instead of snapping to it.
-            transform.localRotation = Quaternion.Lerp(transform.localRotation, quaternion, Time.deltaTime * speed);
+            transform.localRotation = Quaternion.Lerp(transform.localRotation, targetRotation, Time.deltaTime * speed);
             lastAngle = targetTransform.localEulerAngles;
         }
     }

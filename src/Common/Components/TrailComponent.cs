@@ -77,9 +77,9 @@ namespace Common.Components
         {
             // The yaw change is measured per frame, so the threshold depends on frame rate. At 30
             // fps more change builds up per frame than at 60.
-            float localAngle = Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y);
+            float yawDelta = Mathf.DeltaAngle(targetTransform.localEulerAngles.y, lastAngle.y);
 
-            if (Mathf.Abs(localAngle) >= angle)
+            if (Mathf.Abs(yawDelta) >= angle)
             {
                 transform.localPosition = Vector3.Lerp(transform.localPosition,
                     new Vector3(0f, depth, 0f), Time.deltaTime * smooth);

@@ -5,7 +5,7 @@ namespace Common.Components
 {
     public sealed class WallComponent : MonoBehaviour
     {
-        private int obstaclesLayerMask;
+        private int obstaclesLayer;
 
         [SerializeField]
         private float width = 7f;
@@ -14,7 +14,7 @@ namespace Common.Components
         /// NameToLayer returns a layer index, not a bit mask, so it is compared directly against
         /// GameObject.layer below.
         /// </summary>
-        private void OnEnable() => obstaclesLayerMask = LayerMask.NameToLayer("Obstacle");
+        private void OnEnable() => obstaclesLayer = LayerMask.NameToLayer("Obstacle");
 
         private void OnTriggerEnter(Collider other)
         {
@@ -36,7 +36,7 @@ namespace Common.Components
 
         private void OnTriggerStay(Collider other)
         {
-            if (other.gameObject.layer != obstaclesLayerMask)
+            if (other.gameObject.layer != obstaclesLayer)
             {
                 return;
             }

@@ -25,7 +25,7 @@ namespace Common.GUI
         {
             base.Awake();
 
-            this.Check("cueViewerPrefab", viewerPrefab != null, LogType.Error);
+            this.Check("viewerPrefab", viewerPrefab != null, LogType.Error);
             this.Check("grid", grid != null, LogType.Error);
         }
 

@@ -13,7 +13,7 @@ namespace Common.GUI
     public sealed class ViewersController : MonoBehaviour
     {
         readonly Dictionary<Type, ITargetViewer> targetViewers = new Dictionary<Type, ITargetViewer>();
-        readonly Dictionary<Type, IViewer> simlpeViewers = new Dictionary<Type, IViewer>();
+        readonly Dictionary<Type, IViewer> simpleViewers = new Dictionary<Type, IViewer>();
 
         private void Awake()
         {
@@ -27,8 +27,8 @@ namespace Common.GUI
 
             ContainerManager.Add<IDisplayer>(new Displayer());
 
-            var comps = gameObject.GetGenericComponentsInChildren<ITargetViewer>();
-            foreach (var comp in comps) 
+            var foundTargetViewers = gameObject.GetGenericComponentsInChildren<ITargetViewer>();
+            foreach (var comp in foundTargetViewers) 
 			{
 				// Target viewers are keyed by TargetType. The first viewer found for a type wins,
 				// and later ones are only hidden.
@@ -41,13 +41,13 @@ namespace Common.GUI
                 }
 			}
 
-            var comps2 = gameObject.GetGenericComponentsInChildren<IViewer>();
-            foreach (var comp in comps2) 
+            var foundViewers = gameObject.GetGenericComponentsInChildren<IViewer>();
+            foreach (var comp in foundViewers) 
 			{
 				// Simple viewers are keyed by their runtime type. A type that already keys a
 				// target viewer is skipped.
-				if (!simlpeViewers.ContainsKey(comp.GetType()) && !targetViewers.ContainsKey(comp.GetType()))
-					simlpeViewers.Add(comp.GetType(), comp);
+				if (!simpleViewers.ContainsKey(comp.GetType()) && !targetViewers.ContainsKey(comp.GetType()))
+					simpleViewers.Add(comp.GetType(), comp);
 
                 if (comp.HideOnAwake)
                 {
@@ -101,7 +101,7 @@ namespace Common.GUI
         void OnDisplaySimpleViewer(Type type)
         {
             IViewer viewer = null;
-            if (simlpeViewers.TryGetValue(type, out viewer))
+            if (simpleViewers.TryGetValue(type, out viewer))
             {
                 viewer.Show();
             }
@@ -119,10 +119,10 @@ namespace Common.GUI
             }
             else
             {
-                IViewer viewer1 = null;
-                if (simlpeViewers.TryGetValue(t, out viewer1))
+                IViewer simpleViewer = null;
+                if (simpleViewers.TryGetValue(t, out simpleViewer))
                 {
-                    viewer1.Hide();
+                    simpleViewer.Hide();
                 }
             }
 		}
@@ -130,16 +130,16 @@ namespace Common.GUI
         void OnTargetHided(object obj)
         {
             ITargetViewer viewer = null;
-            System.Type eType = null;
+            System.Type targetType = null;
 
             if (obj != null)
             { 
-                eType = obj.GetType();
+                targetType = obj.GetType();
             }
 
             // The lookup uses the exact runtime type, so a subclass of a registered type is not
             // found. A null object is ignored.
-            if (eType != null && targetViewers.TryGetValue(eType, out viewer))
+            if (targetType != null && targetViewers.TryGetValue(targetType, out viewer))
 			{
 				viewer.Hide();
 			}

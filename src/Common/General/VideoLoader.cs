@@ -52,13 +52,13 @@ namespace Common.General
 			// The cache file name is the URL's last segment, keeping its leading slash, with the
 			// query string removed. For example, ".../clips/intro.mp4?v=2" becomes
 			// "<persistentDataPath>/Data/intro.mp4".
-			var newURL = strURL.Substring(strURL.LastIndexOf("/"));
+			var fileName = strURL.Substring(strURL.LastIndexOf("/"));
 			var queryIndex = strURL.LastIndexOf("?");
 			if (queryIndex >= 0)
 			{
-				newURL = newURL.Replace(strURL.Substring(queryIndex), String.Empty);
+				fileName = fileName.Replace(strURL.Substring(queryIndex), String.Empty);
 			}
-			var path = String.Format("{0}/Data{1}", Application.persistentDataPath, newURL);
+			var path = String.Format("{0}/Data{1}", Application.persistentDataPath, fileName);
 
 
 			// A cached file is passed to onReady at once. Nothing is downloaded and the error
@@ -106,11 +106,11 @@ namespace Common.General
 			{
 				// This must build the same path as Load does, so that a later Load finds the saved
 				// file.
-				var newPath = strURL.Substring(strURL.LastIndexOf("/"));
+				var fileName = strURL.Substring(strURL.LastIndexOf("/"));
 				var queryIndex = strURL.LastIndexOf("?");
 				if (queryIndex >= 0)
 				{
-					newPath = newPath.Replace(strURL.Substring(queryIndex),String.Empty);
+					fileName = fileName.Replace(strURL.Substring(queryIndex),String.Empty);
 				}
 
 				// The Data folder is created on the first save, because WriteAllBytes throws when
@@ -120,12 +120,12 @@ namespace Common.General
 					Directory.CreateDirectory (Application.persistentDataPath+"/Data");
 				}
 
-				var newkek = String.Format ("{0}/Data{1}",Application.persistentDataPath,newPath);
-				File.WriteAllBytes(newkek, www.bytes);
+				var filePath = String.Format ("{0}/Data{1}",Application.persistentDataPath,fileName);
+				File.WriteAllBytes(filePath, www.bytes);
 
 				if (onComplete != null)
 				{
-					onComplete(String.Format("file://{0}", newkek));
+					onComplete(String.Format("file://{0}", filePath));
 				}
 			}		
 			else

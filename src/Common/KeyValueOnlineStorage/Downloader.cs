@@ -9,10 +9,10 @@ namespace Common.KeyValueOnlineStorage
 	{
 		public static void Download(string url, WWWForm form, Action<WWW> callback)
 		{
-			Observable.FromCoroutine(() => Coroutine(url, form, callback)).Subscribe();
+			Observable.FromCoroutine(() => DownloadRoutine(url, form, callback)).Subscribe();
 		}
 			
-		private static System.Collections.IEnumerator Coroutine(string url, WWWForm form, Action<WWW> callback)
+		private static System.Collections.IEnumerator DownloadRoutine(string url, WWWForm form, Action<WWW> callback)
 		{
 			WWW www = new WWW(url, form);
 			yield return www;
