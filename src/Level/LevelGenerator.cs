@@ -25,7 +25,7 @@ namespace Level
         
         public event Action<ZombieController> ZombieRemoved = delegate { };
         
-        private IDisposable scheduler;
+        private IDisposable segmentTimer;
 
         private LevelSegment currentSegment;
 
@@ -131,7 +131,7 @@ namespace Level
 
             // Segment switching is chained: each timer fires after the current segment's
             // SegmentTime and arms the next one.
-            scheduler = Scheduler.Schedule(
+            segmentTimer = Scheduler.Schedule(
                 Scheduler.MainThread,
                 Scheduler.MainThread.Now.AddSeconds(currentSegment.SegmentTime), 
                 _ => UpdateSegment()
@@ -152,7 +152,7 @@ namespace Level
                 currentSegment = levelSettings.LevelParameters.LevelSegments[currentSegmentId + 1];
                 currentSegment.ZombiesParameters.ToList().ForEach(p => ScheduleZombieSpawn(p.Name));
                 currentSegment.ObstaclesParameters.ToList().ForEach(p => ScheduleObstacleSpawn(p.Name));
-                scheduler = Scheduler.Schedule(
+                segmentTimer = Scheduler.Schedule(
                     Scheduler.MainThread,
                     Scheduler.MainThread.Now.AddSeconds(currentSegment.SegmentTime),
                     _ => UpdateSegment()
@@ -163,17 +163,17 @@ namespace Level
         private void DoUpdate()
         {
             // simple follow
-            var magnitude = carTransform.position - planeTransform.position;
-            if (magnitude.sqrMagnitude > levelSettings.TileSize * levelSettings.TileSize)
+            var planeToCar = carTransform.position - planeTransform.position;
+            if (planeToCar.sqrMagnitude > levelSettings.TileSize * levelSettings.TileSize)
             {
                 // Moves the plane one whole tile toward the car on each axis the car is a tile
                 // away on, so the tiled texture stays aligned.
-                var x = Mathf.Abs(magnitude.x) <= levelSettings.TileSize ? planeTransform.position.x
+                var x = Mathf.Abs(planeToCar.x) <= levelSettings.TileSize ? planeTransform.position.x
                     : carTransform.position.x > planeTransform.position.x
                     ? planeTransform.position.x + levelSettings.TileSize
                     : planeTransform.position.x - levelSettings.TileSize;
 
-                var z = Mathf.Abs(magnitude.z) <= levelSettings.TileSize ? planeTransform.position.z
+                var z = Mathf.Abs(planeToCar.z) <= levelSettings.TileSize ? planeTransform.position.z
                     : carTransform.position.z > planeTransform.position.z
                     ? planeTransform.position.z + levelSettings.TileSize
                     : planeTransform.position.z - levelSettings.TileSize;
@@ -408,9 +408,9 @@ namespace Level
                 updater.Dispose();
             }
 
-            if (scheduler != null)
+            if (segmentTimer != null)
             {
-                scheduler.Dispose();
+                segmentTimer.Dispose();
             }
         }
     }

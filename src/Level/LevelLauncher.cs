@@ -96,13 +96,13 @@ namespace Level
                 levelSettings.LevelIndex = ContainerManager.Get<ApplicationManager>().RemotePlayerAccount.CurrentLevel;
             }
 
-            var levelCsvSchema = CsvReader.SplitCsvGrid(reusableLevelsRules.text);
+            var levelRulesGrid = CsvReader.SplitCsvGrid(reusableLevelsRules.text);
             // The rules CSV maps level numbers to record indexes up to the number in its first
             // column, second-to-last row; index 1 reads column 0.
-            if (int.Parse(levelCsvSchema[0, levelCsvSchema.GetUpperBound(1) - 1]) >= levelSettings.LevelIndex)
+            if (int.Parse(levelRulesGrid[0, levelRulesGrid.GetUpperBound(1) - 1]) >= levelSettings.LevelIndex)
             {
-                var targetLevelRecord = int.Parse(levelCsvSchema[1, levelSettings.LevelIndex - 1]);
-                levelRecord = levelRecords.FirstOrDefault(l => l.LevelIndex == targetLevelRecord);
+                var targetLevelIndex = int.Parse(levelRulesGrid[1, levelSettings.LevelIndex - 1]);
+                levelRecord = levelRecords.FirstOrDefault(l => l.LevelIndex == targetLevelIndex);
             }
             else
             {
@@ -111,8 +111,8 @@ namespace Level
                 var reusableRecords = levelRecords.Where(r => r.LevelParameters.Reusable);
                 if (reusableRecords.Any())
                 {
-                    var nonReusableCount = levelRecords.Count();
-                    var targetId = (int) levelSettings.LevelIndex - nonReusableCount - 1;
+                    var recordCount = levelRecords.Count();
+                    var targetId = (int) levelSettings.LevelIndex - recordCount - 1;
                     if (targetId >= reusableRecords.Count())
                     {
                         targetId %= reusableRecords.Count();

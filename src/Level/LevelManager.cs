@@ -143,8 +143,7 @@ namespace Level
 			{
 				if (this.levelSettings.LevelIndex > 1 && ContainerManager.Contains<TutorialManager>())
 				{
-					var tStep = ContainerManager.Get<TutorialManager>();
-					if (tStep.CreateTutorialStep(TutorialSteps.Zombie))
+					if (ContainerManager.Get<TutorialManager>().CreateTutorialStep(TutorialSteps.Zombie))
 					{
 						levelSettings.EffectsSystem.PlayAtPosition("MoneyFlyEffect", Vector3.zero);
 						// Waits 3 minus Points seconds, so the trickle of single coins below ends

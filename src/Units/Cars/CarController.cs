@@ -74,7 +74,7 @@ namespace Units.Cars
             // Restores health to its starting value; the view plays its revive effect for
             // IMMORTAL_TIME seconds.
             carModel.Health = carModel.StartHealth;
-            carView.OnRevieved(IMMORTAL_TIME, carModel.StartHealth);
+            carView.OnRevived(IMMORTAL_TIME, carModel.StartHealth);
             // Re-subscribes the handlers Dispose removed.
             carModel.HealthChanged += OnDamageGot;
             accelerationComponent.AccelerationComplete += OnAccelerationCompleted;
@@ -172,7 +172,7 @@ namespace Units.Cars
         {
             if (carView != null)
             {
-                carView.OnHeathChanged(carModel.HealthPercentage);
+                carView.OnHealthChanged(carModel.HealthPercentage);
             }
         }
 

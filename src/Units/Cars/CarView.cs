@@ -35,11 +35,11 @@ namespace Units.Cars
         {
         }
 
-        public void OnHeathChanged(float healthPercentage)
+        public void OnHealthChanged(float healthPercentage)
         {
         }
 
-        public void OnRevieved(float immortalTime, float health)
+        public void OnRevived(float immortalTime, float health)
         {
         }
 
