@@ -843,14 +843,14 @@ namespace Game.Tests
             power.OnPointerClick();
             Assert.True(loading.gameObject.activeSelf);
             Step(0.1f);
-            Assert.False(loading.gameObject.activeSelf || app.FreePowerupIsAvalable);
+            Assert.False(loading.gameObject.activeSelf || app.FreePowerupIsAvailable);
             Step(0.1f);
             Assert.Equal("activeSprite", icon.sprite.name);
 
             Spil.Instance.RewardedVideoWatched = true;
             power.OnPointerClick();
             Step(0.1f);
-            Assert.True(app.FreePowerupIsAvalable);
+            Assert.True(app.FreePowerupIsAvailable);
             Assert.Equal("disableSprite", icon.sprite.name);
             Assert.False(loading.gameObject.activeSelf);
 

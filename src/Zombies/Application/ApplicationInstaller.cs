@@ -44,8 +44,8 @@ namespace Zombies.Application
             applicationManagerInstallState.StateComplete += OnApplicationManagerInstall;
             connectToServerState.StateComplete += OnServerConnectionInstall;
             adsInstallState.StateComplete += OnAdsInstall;
-            authorizationState.StateComplete += OnAuthorizate;
-            updateDatabaseState.StateComplete += OnDatebaseInstall;
+            authorizationState.StateComplete += OnAuthorized;
+            updateDatabaseState.StateComplete += OnDatabaseInstall;
             createInputStrategyState.StateComplete += OnInputStrategyInstall;
 
             // ConnectToServer has two exits: Authorization when the player is not marked as logged
@@ -97,7 +97,7 @@ namespace Zombies.Application
             // The "logout" flag is written by AuthorizationState: 1 after a failed sign-in, 0
             // after a successful one. A missing key counts as 0, so sign-in is tried on first
             // launch.
-            if (UnityEngine.PlayerPrefs.GetInt("logout", 0) == 0)
+            if (UnityEngine.PlayerPrefs.GetInt(ApplicationConstants.LOG_OUT_KEY, 0) == 0)
             {
                 installerFSM.Fire(ApplicationInstallerStates.Authorization);
             }
@@ -131,14 +131,14 @@ namespace Zombies.Application
             // whenever Initialized fires.
             installerFSM.Fire(ApplicationInstallerStates.UpdateDatabase);
         }
-        private void OnAuthorizate()
+        private void OnAuthorized()
         {
-            authorizationState.StateComplete -= OnAuthorizate;
+            authorizationState.StateComplete -= OnAuthorized;
             installerFSM.Fire(ApplicationInstallerStates.AdsInstall);
         }
-        private void OnDatebaseInstall()
+        private void OnDatabaseInstall()
         {
-            updateDatabaseState.StateComplete -= OnDatebaseInstall;
+            updateDatabaseState.StateComplete -= OnDatabaseInstall;
             installerFSM.Fire(ApplicationInstallerStates.CreateInputStrategy);
         }
         private void OnInputStrategyInstall()

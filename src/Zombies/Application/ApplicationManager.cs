@@ -73,7 +73,7 @@ namespace Zombies.Application
 
         public PlayerAccount PlayerAccount => playerAccount;
 
-        public bool FreePowerupIsAvalable {get; set; } = false;
+        public bool FreePowerupIsAvailable {get; set; } = false;
 
         public RemotePlayerAccount RemotePlayerAccount => remotePlayerAccount;
 

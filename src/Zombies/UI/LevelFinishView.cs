@@ -240,10 +240,8 @@ namespace Zombies.UI
                 var failedLevelsCount = ContainerManager.Get<ApplicationManager>().RemotePlayerAccount.FailedLevelsCount;
                 // An interstitial is shown on every third failed level: at 3, 6, 9 and so on,
                 // never at 0.
-                if (failedLevelsCount > 0 && failedLevelsCount % 3 == 0)
+                if (failedLevelsCount > 0 && failedLevelsCount % ApplicationConstants.DEATH_INTERSTITIAL_FREQUENCY == 0)
                 {
-                    var am = ContainerManager.Get<AdvertisementManager>();
-                    var ad = am.GetAdvertisement(AdvertisementPlaces.Every3rdDeath);
                     var interstitialAd = ContainerManager.Get<AdvertisementManager>().GetAdvertisement(AdvertisementPlaces.Every3rdDeath);
                     if (interstitialAd != null)
                     {

@@ -82,16 +82,16 @@ namespace Zombies.UI
 
                     // A stored value of -1 switches the rate prompt off for good; any other value
                     // counts menu launches.
-                    if (!PlayerPrefs.HasKey("rateUs")) PlayerPrefs.SetInt("rateUs", 0);
+                    if (!PlayerPrefs.HasKey(ApplicationConstants.RATE_US_KEY)) PlayerPrefs.SetInt(ApplicationConstants.RATE_US_KEY, 0);
 
-                    if (PlayerPrefs.GetInt("rateUs") != -1)
+                    if (PlayerPrefs.GetInt(ApplicationConstants.RATE_US_KEY) != -1)
                     {
-                        var rateUs = PlayerPrefs.GetInt("rateUs");
+                        var rateUs = PlayerPrefs.GetInt(ApplicationConstants.RATE_US_KEY);
                         rateUs++;
-                        PlayerPrefs.SetInt("rateUs", rateUs);
+                        PlayerPrefs.SetInt(ApplicationConstants.RATE_US_KEY, rateUs);
                         // Prompts on the 2nd launch and on every multiple of 7, e.g. launches 7,
                         // 14 and 21.
-                        if (rateUs == 2 || rateUs % 7 == 0) popupView.OnRatePopUp();
+                        if (rateUs == ApplicationConstants.RATE_US_FIRST_TRIGGER || rateUs % ApplicationConstants.RATE_US_SECOND_TRIGGER == 0) popupView.OnRatePopUp();
                     }
 
                     var firstRun = PlayerPrefs.GetInt(FIRST_RUN_KEY, 0);

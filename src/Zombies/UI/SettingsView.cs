@@ -149,7 +149,7 @@ namespace Zombies.UI
         public void OnLogout()
         {
             // The logout flag is stored even when nobody is signed in.
-            PlayerPrefs.SetInt("logout", 1);
+            PlayerPrefs.SetInt(ApplicationConstants.LOG_OUT_KEY, 1);
 
             if (UnityEngine.Social.localUser.authenticated)
             {
@@ -160,7 +160,7 @@ namespace Zombies.UI
 
         public void OnLogin()
         {
-            PlayerPrefs.SetInt("logout", 0);
+            PlayerPrefs.SetInt(ApplicationConstants.LOG_OUT_KEY, 0);
 
             if (!UnityEngine.Social.localUser.authenticated)
             {

@@ -28,7 +28,7 @@ namespace Zombies.UI
             if (Container.ContainerManager.Contains<ApplicationManager>())
             {
                 // Any previously earned free power-up is reset when the view is created.
-                Container.ContainerManager.Get<ApplicationManager>().FreePowerupIsAvalable = false;
+                Container.ContainerManager.Get<ApplicationManager>().FreePowerupIsAvailable = false;
             }
         }
         private void OnEnable()
@@ -94,7 +94,7 @@ namespace Zombies.UI
             abilityIcon.sprite = disableSprite;
             if (Container.ContainerManager.Contains<ApplicationManager>())
             {
-                Container.ContainerManager.Get<ApplicationManager>().FreePowerupIsAvalable = true;
+                Container.ContainerManager.Get<ApplicationManager>().FreePowerupIsAvailable = true;
             }
             if (Container.ContainerManager.Contains<SceneLoadingView>())
             {

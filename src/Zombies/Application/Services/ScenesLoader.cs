@@ -17,9 +17,9 @@ namespace Zombies.Application.Services
             return SceneManager.GetActiveScene().name;
         }
 
-        public static void LoadScene(ApplicationScenes sceneName, bool loadAscyc)
+        public static void LoadScene(ApplicationScenes sceneName, bool loadAsync)
         {
-            if (!loadAscyc)
+            if (!loadAsync)
             {
                 SceneManager.LoadScene(sceneName.ToString());
             }
@@ -45,9 +45,9 @@ namespace Zombies.Application.Services
             }
         }
 
-        public static void LoadScene(int sceneIndex, bool loadAscyc)
+        public static void LoadScene(int sceneIndex, bool loadAsync)
         {
-            if (!loadAscyc)
+            if (!loadAsync)
             {
                 SceneManager.LoadScene(sceneIndex);
             }

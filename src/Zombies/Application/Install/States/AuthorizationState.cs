@@ -40,11 +40,11 @@ namespace Zombies.Application.Install.States
 
                     // Cleared so the next launch tries sign-in again; the flag is set to 1 after a
                     // failed attempt, which makes later launches skip this state.
-                    PlayerPrefs.SetInt("logout", 0);
+                    PlayerPrefs.SetInt(ApplicationConstants.LOG_OUT_KEY, 0);
                 }
                 else
                 {
-                    PlayerPrefs.SetInt("logout", 1);
+                    PlayerPrefs.SetInt(ApplicationConstants.LOG_OUT_KEY, 1);
                 }
 
                 // Logged whatever the outcome, because failure and error text are reported

@@ -168,24 +168,24 @@ namespace Zombies.Application.Install.States
                     
                     if (playerProfile != null)
                     {
-                        var cayModel = playerProfile.Cars.FirstOrDefault(c => c.CarId == targetRecord.CarModel.CarId);
+                        var carModel = playerProfile.Cars.FirstOrDefault(c => c.CarId == targetRecord.CarModel.CarId);
 
-                        if (cayModel != null)
+                        if (carModel != null)
                         {
-                            cayModel.AccelerationSpeed = targetRecord.CarModel.AccelerationSpeed;
-                            cayModel.CurrentMoveSpeed = targetRecord.CarModel.CurrentMoveSpeed;
-                            cayModel.MinMoveSpeed = targetRecord.CarModel.MinMoveSpeed;
-                            cayModel.MaxMoveSpeed = targetRecord.CarModel.MaxMoveSpeed;
-                            cayModel.RotationSpeed = targetRecord.CarModel.RotationSpeed;
-                            cayModel.ImpactDamage = targetRecord.CarModel.ImpactDamage;
-                            cayModel.Price = targetRecord.CarModel.Price;
+                            carModel.AccelerationSpeed = targetRecord.CarModel.AccelerationSpeed;
+                            carModel.CurrentMoveSpeed = targetRecord.CarModel.CurrentMoveSpeed;
+                            carModel.MinMoveSpeed = targetRecord.CarModel.MinMoveSpeed;
+                            carModel.MaxMoveSpeed = targetRecord.CarModel.MaxMoveSpeed;
+                            carModel.RotationSpeed = targetRecord.CarModel.RotationSpeed;
+                            carModel.ImpactDamage = targetRecord.CarModel.ImpactDamage;
+                            carModel.Price = targetRecord.CarModel.Price;
 
                             // Indexes the remote model's abilities and grade levels by the owned
                             // car's counts, so the remote model must have at least as many of
                             // each, or indexing throws.
-                            for (int i = 0; i < cayModel.Abilities.Length; i++)
+                            for (int i = 0; i < carModel.Abilities.Length; i++)
                             {
-                                AbilityModel targetAbility = cayModel.Abilities[i];
+                                AbilityModel targetAbility = carModel.Abilities[i];
 
                                 for (int j = 0; j < targetAbility.GradeLevels.Length; j++)
                                 {
@@ -303,15 +303,15 @@ namespace Zombies.Application.Install.States
 
           if (!string.IsNullOrEmpty(notificationsSettingsJson))
           {
-              var sertializable = JsonSerializer.Deserialize<NotificationsSettings>(notificationsSettingsJson);
+              var notificationsSettings = JsonSerializer.Deserialize<NotificationsSettings>(notificationsSettingsJson);
 
               var table = Database.RuntimeInstance.GetTable<NotificationRecord>();
 
               // Only texts of notifications whose ids already exist are updated; unknown ids in
               // the remote list are ignored and no records are added.
-              for (int i = 0; i < sertializable.notificationRecords.Length; i++)
+              for (int i = 0; i < notificationsSettings.notificationRecords.Length; i++)
               {
-                NotificationRecord notification = sertializable.notificationRecords[i];
+                NotificationRecord notification = notificationsSettings.notificationRecords[i];
 
                 if (table.Records.Any(r => r.NotificationId == notification.NotificationId))
                 {
