@@ -52,13 +52,13 @@ namespace Zombies.UI
 
 			if (ContainerManager.Contains<ApplicationManager>())
 			{
-				var cars = ContainerManager.Get<ApplicationManager>().PlayerAccount.Cars;
+				var carModels = ContainerManager.Get<ApplicationManager>().PlayerAccount.Cars;
 				var activeCar = ContainerManager.Get<ApplicationManager>().PlayerAccount.ActiveCar;
-				current = viewersIndexes.IndexOf(cars.Select(c => c.CarId).IndexOf(activeCar.CarId) + 1);
+				current = viewersIndexes.IndexOf(carModels.Select(c => c.CarId).IndexOf(activeCar.CarId) + 1);
 
 				for (var i = 0; i < this.cars.Length; i++)
 				{
-					var car = cars.FirstOrDefault(c => c.CarId == $"0{i + 1}");
+					var car = carModels.FirstOrDefault(c => c.CarId == $"0{i + 1}");
 
 					if (car != null)
 						this.cars[i].ApplyAbilities(car.Abilities);
@@ -126,8 +126,8 @@ namespace Zombies.UI
 
 			if (ContainerManager.Contains<ApplicationManager>())
 			{
-				var cars = ContainerManager.Get<ApplicationManager>().PlayerAccount.Cars;
-				targetCar = cars.ElementAtOrDefault(viewersIndexes[current] - 1);
+				var carModels = ContainerManager.Get<ApplicationManager>().PlayerAccount.Cars;
+				targetCar = carModels.ElementAtOrDefault(viewersIndexes[current] - 1);
 
 				if (targetCar != null)
 				{

@@ -19,7 +19,7 @@ namespace Zombies.UI
 
 		private VideoLoader videoLoader;
 		private static CrossPromoData currentData;
-		private static int counter;
+		private static int loopCount;
 		private static string currentUrl;
 		private static int currentIndex = -1;
 
@@ -54,7 +54,7 @@ namespace Zombies.UI
 
 			videoLoader.Load(currentData.VideoURL, (url) =>
 			{
-				counter = 0;
+				loopCount = 0;
 				currentUrl = url;
 
 				if (currentData != null && !string.IsNullOrEmpty(currentData.VideoURL))
@@ -79,9 +79,9 @@ namespace Zombies.UI
 
 		private void OnLoopPointReached(VideoPlayer videoPlayer)
 		{
-			counter++;
+			loopCount++;
 
-			if (ContainerManager.Contains<ApplicationManager>() && ContainerManager.Get<ApplicationManager>().GlobalSettings.SwitchBannerEachX <= counter)
+			if (ContainerManager.Contains<ApplicationManager>() && ContainerManager.Get<ApplicationManager>().GlobalSettings.SwitchBannerEachX <= loopCount)
 			{
 				SwitchBanner();
 				Show();
@@ -95,18 +95,18 @@ namespace Zombies.UI
 		{
 			if (ContainerManager.Contains<ApplicationManager>())
 			{
-				var currentDataSets = ContainerManager.Get<ApplicationManager>().GlobalSettings.CrossPromoList;
+				var crossPromos = ContainerManager.Get<ApplicationManager>().GlobalSettings.CrossPromoList;
 
-				if (currentDataSets.Any(c => c.Show))
+				if (crossPromos.Any(c => c.Show))
 				{
 					currentIndex++;
-					var currentDataSet = ContainerManager.Get<ApplicationManager>().GlobalSettings.CrossPromoList.Where(c => c.Show).ToList();
+					var shownPromos = ContainerManager.Get<ApplicationManager>().GlobalSettings.CrossPromoList.Where(c => c.Show).ToList();
 
-					if (currentIndex >= currentDataSet.Count)
+					if (currentIndex >= shownPromos.Count)
 						currentIndex = 0;
 
-					currentData = currentDataSet[currentIndex];
-					counter = 0;
+					currentData = shownPromos[currentIndex];
+					loopCount = 0;
 				}
 			}
 		}

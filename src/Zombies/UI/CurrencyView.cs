@@ -11,7 +11,7 @@ namespace Zombies.UI
     using Common.GUI;
 
     /// <summary>
-    /// Represents gui representaion of currency.
+    /// Represents gui representation of currency.
     /// </summary>
     public sealed class CurrencyView : BaseTargetViewer<ICurrency>
     {
@@ -104,23 +104,23 @@ namespace Zombies.UI
         /// Formats amounts compactly: 999 -&gt; "999", 1500 -&gt; "1.5K", 2050 -&gt; "2K", 2500000
         /// -&gt; "2M". Only one decimal of thousands is kept and millions drop all decimals.
         /// </summary>
-        public static string ToCurrencyFormat(int currencyAmmount)
+        public static string ToCurrencyFormat(int currencyAmount)
         {
-            string inCurrencyFormat = string.Format("{0}", currencyAmmount);
-            if (currencyAmmount >= 1000000)
+            string inCurrencyFormat = string.Format("{0}", currencyAmount);
+            if (currencyAmount >= 1000000)
             {
-                inCurrencyFormat = string.Format("{0}M", (currencyAmmount / 1000000));
+                inCurrencyFormat = string.Format("{0}M", (currencyAmount / 1000000));
                 return inCurrencyFormat;
             }
-            if (currencyAmmount >= 1000)
+            if (currencyAmount >= 1000)
             {
-                int whole = currencyAmmount / 1000;
+                int whole = currencyAmount / 1000;
                 // Tenths of a thousand, floored: 1999 gives 9, so "1.9K" rather than a rounded
                 // "2K".
-                float reminder = Mathf.Floor(currencyAmmount % 1000 / 100f);
-                if (reminder != 0)
+                float tenths = Mathf.Floor(currencyAmount % 1000 / 100f);
+                if (tenths != 0)
                 {
-                    inCurrencyFormat = string.Format("{0}.{1}K", whole, reminder);
+                    inCurrencyFormat = string.Format("{0}.{1}K", whole, tenths);
                 }                
                 else
                 {

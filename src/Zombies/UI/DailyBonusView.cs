@@ -7,7 +7,7 @@ namespace Zombies.UI
     using Common.DailyBonus;
 
     /// <summary>
-    /// Represents gui representaion of daily bonus.
+    /// Represents gui representation of daily bonus.
     /// </summary>
     public sealed class DailyBonusView : BaseTargetViewer<DailyBonus>
     {
@@ -57,16 +57,16 @@ namespace Zombies.UI
             int id = Target.Id;
             // Maps the id onto a 14-day cycle: 15 -> 1, 28 -> 14. Ids up to 14 are shown as they
             // are.
-            if (id > 14)
+            if (id > DailyBonusManager.ONE_PAGE_BONUSES_AMOUNT)
             {
-                int counter = id % 14;
-                if (counter > 0)
+                int dayInCycle = id % DailyBonusManager.ONE_PAGE_BONUSES_AMOUNT;
+                if (dayInCycle > 0)
                 {
-                    id %= 14;
+                    id %= DailyBonusManager.ONE_PAGE_BONUSES_AMOUNT;
                 }
                 else
                 {
-                    id = 14;
+                    id = DailyBonusManager.ONE_PAGE_BONUSES_AMOUNT;
                 }
             }
             statusText.text = string.Format("DAY {0}", id);

@@ -18,7 +18,7 @@ namespace Zombies.UI
     using Units.Cars;
 
     /// <summary>
-    /// Represents gui representaion of selecting daily bonuses.
+    /// Represents gui representation of selecting daily bonuses.
     /// </summary>
     public sealed class DailyBonusesView : BaseViewer
     {
@@ -50,7 +50,7 @@ namespace Zombies.UI
             int currentId = manager.RequestCurrentBonusId();
             // Bonuses are shown in pages of 14; for id 17 the page starts at 14 and slot 3 is the
             // current day.
-            int toSkipCounter = (currentId / 14) * 14;
+            int pageStart = (currentId / DailyBonusManager.ONE_PAGE_BONUSES_AMOUNT) * DailyBonusManager.ONE_PAGE_BONUSES_AMOUNT;
             // A negative id means no bonus is available, and the screen then stays hidden.
             if (currentId < 0)
             {
@@ -60,18 +60,18 @@ namespace Zombies.UI
             int i;
             for (i = 0; i < dailyBonusViewers.Length; i++)
             {
-                if (i + toSkipCounter >= bonuses.Length)
+                if (i + pageStart >= bonuses.Length)
                 {
                     break;
                 }
                 // Days before the current one on this page are dimmed to mark them as already
                 // rewarded.
-                dailyBonusViewers[i].SetAlpha(currentId - toSkipCounter <= i ? 1 : rewardedAlpha);
-                dailyBonusViewers[i].Show(bonuses[toSkipCounter + i]);
+                dailyBonusViewers[i].SetAlpha(currentId - pageStart <= i ? 1 : rewardedAlpha);
+                dailyBonusViewers[i].Show(bonuses[pageStart + i]);
             }
             // The current day's slot is swapped for the small current-bonus view at the same place
             // in the layout.
-            DailyBonusView dailyBonusView = dailyBonusViewers[currentId - toSkipCounter];
+            DailyBonusView dailyBonusView = dailyBonusViewers[currentId - pageStart];
             currentBonusSmall.transform.SetParent(dailyBonusView.transform.parent);
             currentBonusSmall.transform.SetSiblingIndex(dailyBonusView.transform.GetSiblingIndex());
             dailyBonusView.gameObject.SetActive(false);
@@ -94,8 +94,7 @@ namespace Zombies.UI
                 {
                     remotePlayerAccount.IncreaseCurrency(dailyBonus.CurrencyAmount);
                     ContainerManager.Get<ApplicationManager>().SavePlayerAccount();
-                    AnalyticsEvents analyticsEvent = AnalyticsEvents.RewardedDaily;
-                    AnalyticsSender.LogEvent(analyticsEvent.ToString(), "currency", dailyBonus.CurrencyAmount.ToString());                    
+                    AnalyticsSender.LogEvent(AnalyticsEvents.RewardedDaily.ToString(), "currency", dailyBonus.CurrencyAmount.ToString());                    
                     Hide();
                 }
                 else

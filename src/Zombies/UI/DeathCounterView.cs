@@ -5,7 +5,7 @@ namespace Zombies.UI
     using Common.GUI;
 
     /// <summary>
-    /// Represents gui representaion of death counter.
+    /// Represents gui representation of death counter.
     /// </summary>
     public sealed class DeathCounterView : BaseTargetViewer<DeathCounterView.DeathCounterViewData>
     {
@@ -37,7 +37,7 @@ namespace Zombies.UI
             deathAmount.text = Target.Current.ToString();
         }
 
-        #region INSTNACE API
+        #region INSTANCE API
 
         /// <summary>
         /// Represents death counter's view data.

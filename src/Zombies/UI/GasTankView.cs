@@ -7,7 +7,7 @@ namespace Zombies.UI
     using Common.GUI;
     
     /// <summary>
-    /// Represents gui representaion of car's gas tank.
+    /// Represents gui representation of car's gas tank.
     /// </summary>
     public sealed class GasTankView : BaseTargetViewer<GasTankComponent> 
     {
@@ -42,7 +42,7 @@ namespace Zombies.UI
             if (Target != null)
             {
                 // Fill is the fraction of a full tank: 3 of 10 gives 0.3.
-                fuelLevelImage.fillAmount = (float)fuelLevel / Target.FullFuelCapacity;
+                fuelLevelImage.fillAmount = fuelLevel / Target.FullFuelCapacity;
                 // The low-fuel indicator is only ever switched on here; nothing in this class
                 // turns it off again.
                 if (fuelLevelImage.fillAmount < lowLevelAmount && !lowLevelIndicator.gameObject.activeSelf)

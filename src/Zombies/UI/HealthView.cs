@@ -6,7 +6,7 @@ namespace Zombies.UI
     using Common.DamageSystem;
 
     /// <summary>
-    /// Represents gui representaion of health.
+    /// Represents gui representation of health.
     /// </summary>
     public sealed class HealthView : BaseTargetViewer<IDestroyableModel>
     {

@@ -19,7 +19,7 @@ namespace Zombies.UI
     using Container;
 
     /// <summary>
-    /// Represents gui representtionji of level finish.
+    /// Represents gui representation of level finish.
     /// </summary>
     public sealed class LevelFinishView : BaseTargetViewer<LevelFinishView.LevelFinishViewData>
     {

@@ -10,7 +10,7 @@ namespace Zombies.UI
     using Common.Serialization;
 
     /// <summary>
-    /// Represents gui representaion of level progress.
+    /// Represents gui representation of level progress.
     /// </summary>
     public sealed class LevelProgressView : BaseTargetViewer<LevelProgressView.LevelProgressViewData>
     {
@@ -108,8 +108,8 @@ namespace Zombies.UI
             }
             // Speed is taken relative to the maximum, so at full speed distance grows by 1 per
             // second against LevelDistance.
-            float currentSpeed = Target.AccelerationModel.CurrentSpeed / Target.AccelerationModel.MaxSpeed;           
-            distance += (currentSpeed * Time.deltaTime);
+            float speedFraction = Target.AccelerationModel.CurrentSpeed / Target.AccelerationModel.MaxSpeed;           
+            distance += (speedFraction * Time.deltaTime);
             viewDistance = distance / Target.LevelDistance;
             progress.fillAmount = viewDistance;
             var progressSizeDelta = progress.rectTransform.sizeDelta;

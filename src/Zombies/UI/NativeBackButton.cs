@@ -13,7 +13,7 @@ namespace Zombies.UI
         [SerializeField]
         private UnityEngine.Events.UnityEvent onClick = null;
 
-        private const float CLICK_COLDOWN = 0.2f;
+        private const float CLICK_COOLDOWN = 0.2f;
 
         private IDisposable updater;
 
@@ -61,14 +61,14 @@ namespace Zombies.UI
         /// </summary>
         private void DoUpdate()
         {
-            // The timer runs only after a first press, and the count resets once CLICK_COLDOWN
+            // The timer runs only after a first press, and the count resets once CLICK_COOLDOWN
             // passes.
             if (clicksCounter > 0)
             {
                 timer += Time.deltaTime;
             }
 
-            if (timer > CLICK_COLDOWN)
+            if (timer > CLICK_COOLDOWN)
             {
                 timer = 0;
                 clicksCounter = 0;

@@ -15,7 +15,7 @@ namespace Zombies.UI
         private int clicksCounter;
         private float timer;
 
-        private const float COOLDOWM = 1.0f;
+        private const float COOLDOWN = 1.0f;
 
         /// <summary>
         /// Действие, выполняемое при нажатии на кнопку Back
@@ -47,7 +47,7 @@ namespace Zombies.UI
         /// </summary>
         void Update()
         {
-            // After a press, further presses are ignored for COOLDOWM seconds of unscaled time.
+            // After a press, further presses are ignored for COOLDOWN seconds of unscaled time.
             if (timer > 0)
             {
                 timer -= Time.unscaledDeltaTime;
@@ -67,7 +67,7 @@ namespace Zombies.UI
                     defaultAction();
                 }
 
-                timer = COOLDOWM;
+                timer = COOLDOWN;
             }    
         }
     }

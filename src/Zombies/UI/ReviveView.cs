@@ -30,7 +30,7 @@ namespace Zombies.UI
         private LevelLauncher levelLauncher;
         [SerializeField]
         private AnimatedBlocks animatedBlocks;
-        private DG.Tweening.Tween disposable;
+        private DG.Tweening.Tween timerTween;
         private float fullTimer;
         private const float HIDE_DELAY = 0.2f;
 
@@ -100,9 +100,9 @@ namespace Zombies.UI
 
         void OnDisable()
         {
-            if (disposable != null)
+            if (timerTween != null)
             {
-                disposable.Kill();
+                timerTween.Kill();
             }
 
             NativeWindowView.OnBackButtonClicked = null;
@@ -132,14 +132,14 @@ namespace Zombies.UI
             AnalyticsSender.LogEvent(AnalyticsEvents.ReviveShow, AnalyticsParameters.LevelNumber, Target.CurrentLevel);
             // Fills from 0 to 1 over fullTimer unscaled seconds, e.g. 5 seconds by default, then
             // cancels the offer.
-            disposable = timerImage.DOFillAmount(1, fullTimer).OnComplete(OnCancelButtonClicked).SetUpdate(true);
+            timerTween = timerImage.DOFillAmount(1, fullTimer).OnComplete(OnCancelButtonClicked).SetUpdate(true);
         }
 
         public override void Hide()
         {
-            if (disposable != null)
+            if (timerTween != null)
             {
-                disposable.Kill();
+                timerTween.Kill();
             }
 
             pauseView.gameObject.SetActive(true);
@@ -148,9 +148,9 @@ namespace Zombies.UI
 
         public void OnReviveButtonClicked()
         {
-            if (disposable != null)
+            if (timerTween != null)
             {
-                disposable.Kill();
+                timerTween.Kill();
             }
             if (Container.ContainerManager.Contains<SceneLoadingView>())
             {
@@ -165,9 +165,9 @@ namespace Zombies.UI
 
         public void OnCancelButtonClicked()
         {
-            if (disposable != null)
+            if (timerTween != null)
             {
-                disposable.Kill();
+                timerTween.Kill();
             }
 
             if (Target != null)

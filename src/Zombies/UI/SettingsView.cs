@@ -69,9 +69,9 @@ namespace Zombies.UI
             // Listeners are cleared first so repeated enables don't stack handlers and flip a
             // setting twice per click.
             soundButton.onClick.RemoveAllListeners();
-            soundButton.onClick.AddListener(OnSoundButtonCliuck);
+            soundButton.onClick.AddListener(OnSoundButtonClick);
             musicButton.onClick.RemoveAllListeners();
-            musicButton.onClick.AddListener(OnMusicButtonCliuck);
+            musicButton.onClick.AddListener(OnMusicButtonClick);
 
             ApplySettings();
             UpdateButtons();
@@ -208,13 +208,13 @@ namespace Zombies.UI
             }
         }
 
-        public void OnSoundButtonCliuck()
+        public void OnSoundButtonClick()
         {
             applicationSettings.IsSoundsOn = !applicationSettings.IsSoundsOn;
             ApplySettings();
         }
 
-        public void OnMusicButtonCliuck()
+        public void OnMusicButtonClick()
         {
             applicationSettings.IsMusicOn = !applicationSettings.IsMusicOn;
             ApplySettings();
