@@ -100,7 +100,7 @@ namespace Zombies.UI
 				if (crossPromos.Any(c => c.Show))
 				{
 					currentIndex++;
-					var shownPromos = ContainerManager.Get<ApplicationManager>().GlobalSettings.CrossPromoList.Where(c => c.Show).ToList();
+					var shownPromos = crossPromos.Where(c => c.Show).ToList();
 
 					if (currentIndex >= shownPromos.Count)
 						currentIndex = 0;
